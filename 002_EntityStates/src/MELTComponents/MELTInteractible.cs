@@ -1,0 +1,128 @@
+using BepInEx;
+using BepInEx.Configuration;
+using EntityStates;
+using EntityStates.MelTStates;
+using R2API;
+using R2API.Networking;
+using R2API.Networking.Interfaces;
+using R2API.Utils;
+using RoR2;
+using RoR2.Audio;
+using System;
+using System.Security;
+using System.Security.Permissions;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.Events;
+using UnityEngine.Networking;
+
+namespace MELTComponents {
+    public class MELTInteractible : MonoBehaviour {
+        public PurchaseInteraction target;
+        public bool started = false;
+        public float teleportTimer = 2f;
+
+        public void Start() {
+            target.onPurchase.AddListener(interactor => {
+                Begin(interactor);
+            });
+        }
+
+        public void Begin(Interactor interactor) {
+            started = true;
+
+            MELTPlugin.MELTSurvivor.readyToInvade = true;
+
+            // UI & FX
+            if (EntityStates.NullifierMonster.DeathState.deathPreExplosionVFX) {
+                var shakeEmitter = gameObject.AddComponent<ShakeEmitter>();
+                shakeEmitter.amplitudeTimeDecay = false;
+                shakeEmitter.duration = teleportTimer;
+                shakeEmitter.scaleShakeRadiusWithLocalScale = false;
+                shakeEmitter.shakeOnStart = true;
+                shakeEmitter.radius = 15f;
+
+                var vfxObject = UnityEngine.Object.Instantiate(EntityStates.NullifierMonster.DeathState.deathPreExplosionVFX, this.transform.position, this.transform.rotation);
+                vfxObject.transform.parent = this.transform;
+                vfxObject.transform.localScale = Vector3.one * 15f;
+                ScaleParticleSystemDuration scaleParticleSystemDuration = vfxObject.GetComponent<ScaleParticleSystemDuration>();
+                if (scaleParticleSystemDuration) {
+                    scaleParticleSystemDuration.newDuration = EntityStates.TitanMonster.DeathState.duration;
+                }
+            }
+        }
+
+        public void FixedUpdate() {
+            if (started) {
+                teleportTimer -= Time.fixedDeltaTime;
+                if (teleportTimer <= 0) {
+                    End();
+                }
+            }
+        }
+
+        public void End() {
+            if (NetworkServer.active) {
+                Vector3 position = this.transform.position;
+                float radius = 15f;
+                LayerIndex entityPrecise = LayerIndex.entityPrecise;
+                Collider[] array = Physics.OverlapSphere(position, radius, entityPrecise.mask);
+                CharacterBody[] array2 = new CharacterBody[array.Length];
+                int num = 0;
+                for (int i = 0; i < array.Length; i++) {
+                    CharacterBody characterBody = Util.HurtBoxColliderToBody(array[i]);
+                    if (characterBody && Array.IndexOf<CharacterBody>(array2, characterBody, 0, num) == -1) {
+                        array2[num++] = characterBody;
+                    }
+                }
+
+                bool proceed = false;
+                foreach (CharacterBody characterBody2 in array2) {
+                    if (characterBody2)
+                    {
+                        if (characterBody2.isPlayerControlled && MELTPlugin.MELTSurvivor.warpDuringUnlock.Value)
+                        {
+                            EffectManager.SpawnEffect(EntityStates.GenericCharacterDeath.voidDeathEffect, new EffectData
+                            {
+                                origin = characterBody2.corePosition,
+                                scale = characterBody2.bestFitRadius
+                            }, true);
+                            Destroy(characterBody2.gameObject);
+                            proceed = true;
+                        }
+                        else
+                        {
+                            if (characterBody2.healthComponent)
+                            {
+                                characterBody2.healthComponent.Suicide(this.gameObject, this.gameObject, DamageType.BypassOneShotProtection);
+                            }
+                        }
+                    }
+                }
+                if(proceed) {
+                    Stage.instance.BeginAdvanceStage(SceneCatalog.GetSceneDefFromSceneName("shipgraveyard"));
+                }
+                if (EntityStates.NullifierMonster.DeathState.deathExplosionEffect)
+                {
+                    EffectManager.SpawnEffect(EntityStates.NullifierMonster.DeathState.deathExplosionEffect, new EffectData
+                    {
+                        origin = this.transform.position,
+                        scale = 15f
+                    }, true);
+                }
+            }
+
+            var target = GameObject.Find("HOLDER: Artifact Formula");
+            EffectManager.SpawnEffect(EntityStates.GenericCharacterDeath.voidDeathEffect, new EffectData {
+                origin = gameObject.transform.position,
+                scale = 4.5f
+            }, true);
+            Destroy(target);
+            EffectManager.SpawnEffect(EntityStates.GenericCharacterDeath.voidDeathEffect, new EffectData {
+                origin = gameObject.transform.position,
+                scale = 2f
+            }, true);
+            Destroy(gameObject);
+        }
+    }
+}
