@@ -1,7 +1,6 @@
 using RoR2;
 using RoR2.ContentManagement;
 using UnityEngine;
-using UnityEngine.AddressableAssets;
 
 /// <summary>
 /// Character model that swaps every base renderer's material onto the game's deferred standard

@@ -2,7 +2,6 @@ using UnityEngine;
 using RoR2;
 using MELTPlugin;
 using EntityStates;
-using EntityStates.Saturnior;
 using KinematicCharacterController;
 using UnityEngine.Networking;
 

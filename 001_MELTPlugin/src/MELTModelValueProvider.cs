@@ -1,7 +1,6 @@
 using RoR2;
 using RoR2.ContentManagement;
 using UnityEngine;
-using UnityEngine.AddressableAssets;
 
 /// <summary>
 /// Loads shared assets for the model when it wakes; the shader is kept in a static so every

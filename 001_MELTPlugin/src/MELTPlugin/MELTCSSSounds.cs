@@ -3,7 +3,6 @@ using System.Security.Permissions;
 using RoR2;
 using RoR2.Skills;
 using RoR2.Projectile;
-using RoR2.Skins;
 using R2API;
 using BepInEx;
 using EntityStates.Toolbot;

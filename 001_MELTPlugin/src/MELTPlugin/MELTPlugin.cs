@@ -4,7 +4,6 @@ using System.Security.Permissions;
 using RoR2;
 using RoR2.Skills;
 using RoR2.Projectile;
-using RoR2.Skins;
 using R2API;
 using BepInEx;
 using EntityStates.Toolbot;
@@ -14,7 +13,6 @@ using UnityEngine;
 using UnityEngine.Networking;
 using static RoR2.Skills.SkillDef;
 using System.Runtime.CompilerServices;
-using MELTPlugin.Toolbot;
 
 namespace MELTPlugin
 {

@@ -7,17 +7,12 @@ using R2API.Networking;
 using R2API.Networking.Interfaces;
 using R2API.Utils;
 using RoR2;
-using RoR2.Audio;
-using RoR2.EntitlementManagement;
-using RoR2.ExpansionManagement;
 using RoR2.Navigation;
 using RoR2.Orbs;
 using RoR2.Projectile;
-using RoR2.SurvivorMannequins;
 using RoR2.Skills;
 using RoR2.UI;
 using UnityEngine;
-using UnityEngine.AddressableAssets;
 using UnityEngine.Events;
 using UnityEngine.Networking;
 

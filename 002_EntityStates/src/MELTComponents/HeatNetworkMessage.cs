@@ -7,11 +7,9 @@ using R2API.Networking;
 using R2API.Networking.Interfaces;
 using R2API.Utils;
 using RoR2;
-using RoR2.ExpansionManagement;
 using System.Security;
 using System.Security.Permissions;
 using UnityEngine;
-using UnityEngine.AddressableAssets;
 using UnityEngine.Networking;
 
 namespace MELTComponents {

@@ -8,7 +8,6 @@ using R2API.Utils;
 using RoR2;
 using System;
 using UnityEngine;
-using UnityEngine.AddressableAssets;
 using UnityEngine.Networking;
 
 namespace MELTComponents {

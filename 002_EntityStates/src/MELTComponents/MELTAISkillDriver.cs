@@ -1,18 +1,15 @@
 using BepInEx;
 using BepInEx.Configuration;
 using EntityStates;
-using MelTMonster.SkillStates.MelTBoss;
 using R2API;
 using R2API.Networking;
 using R2API.Networking.Interfaces;
 using R2API.Utils;
 using RoR2;
 using RoR2.CharacterAI;
-using RoR2.ExpansionManagement;
 using RoR2.Orbs;
 using RoR2.Projectile;
 using UnityEngine;
-using UnityEngine.AddressableAssets;
 using UnityEngine.Networking;
 
 namespace MELTComponents {

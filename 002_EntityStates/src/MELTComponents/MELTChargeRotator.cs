@@ -1,26 +1,18 @@
 using BepInEx;
 using BepInEx.Configuration;
 using EntityStates;
-using MelTMonster.Components;
-using MelTMonster;
-using MelTMonster.SkillStates;
-using MelTMonster.SkillStates.MelTBoss;
 using R2API;
 using R2API.Networking;
 using R2API.Networking.Interfaces;
 using R2API.Utils;
 using RoR2;
-using RoR2.Audio;
 using RoR2.CharacterAI;
-using RoR2.ExpansionManagement;
-using RoR2.Networking;
 using RoR2.Orbs;
 using RoR2.Projectile;
 using System.Security;
 using System.Security.Permissions;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.AddressableAssets;
 using UnityEngine.Networking;
 using RoR2.UI;
 

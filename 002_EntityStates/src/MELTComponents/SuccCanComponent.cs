@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using BepInEx.Configuration;
 using EntityStates;
-using MelTMonster.SkillStates.MelTBoss;
 using R2API;
 using R2API.Networking;
 using R2API.Networking.Interfaces;

@@ -3,7 +3,6 @@ using R2API;
 using UnityEngine;
 using UnityEngine.Networking;
 using EntityStates;
-using EntityStates.Bandit2.Weapon;
 using System.Reflection;
 using RoR2.Skills;
 using RoR2.Projectile;

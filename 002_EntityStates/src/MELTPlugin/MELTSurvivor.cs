@@ -11,7 +11,6 @@ using RoR2.CharacterAI;
 using RoR2.Skills;
 using RoR2.UI;
 using RoR2.Projectile;
-using RoR2.Achievements;
 using KinematicCharacterController;
 using UnityEngine;
 using UnityEngine.Networking;

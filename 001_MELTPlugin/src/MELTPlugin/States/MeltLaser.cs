@@ -3,7 +3,6 @@ using R2API.Networking.Interfaces;
 using RoR2;
 using UnityEngine;
 using UnityEngine.Networking;
-using UnityEngine.Scripting;
 
 namespace MELTPlugin.States
 {

@@ -3,7 +3,6 @@ using RoR2;
 using RoR2.Projectile;
 using RoR2.Orbs;
 using RoR2.Skills;
-using RoR2.Networking;
 using UnityEngine.Networking;
 using EntityStates;
 using R2API.Networking.Interfaces;

@@ -3,14 +3,12 @@ using RoR2;
 using RoR2.Projectile;
 using RoR2.Orbs;
 using RoR2.Skills;
-using RoR2.Networking;
 using UnityEngine.Networking;
 using EntityStates;
 using R2API.Networking.Interfaces;
 using R2API.Networking;
 using MELTComponents;
 using EntityStates.GolemMonster;
-using static RoR2.MusicController;
 
 using EntityStates.Loader;
 using EntityStates.NullifierMonster;

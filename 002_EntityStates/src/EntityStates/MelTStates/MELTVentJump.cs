@@ -1,5 +1,3 @@
-using EntityStates.EngiTurret.EngiTurretWeapon;
-using EntityStates.VagrantMonster;
 using HG;
 using MELTComponents;
 using MELTPlugin;

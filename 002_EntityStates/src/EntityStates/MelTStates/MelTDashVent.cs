@@ -5,7 +5,6 @@ using EntityStates;
 using EntityStates.Toolbot;
 using HG;
 using RoR2;
-using RoR2.Networking;
 using RoR2.Orbs;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -15,7 +14,6 @@ using MELTComponents;
 using R2API.Networking;
 using R2API.Networking.Interfaces;
 using System.Runtime.CompilerServices;
-using UnityEngine.Bindings;
 
 namespace EntityStates.MelTStates
 {

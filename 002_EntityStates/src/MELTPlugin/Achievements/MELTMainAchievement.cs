@@ -2,7 +2,6 @@ using R2API;
 using R2API.Utils;
 using RoR2;
 using UnityEngine;
-using static RoR2.TeamManager;
 
 namespace MELTPlugin.Achievements
 {
