@@ -43,7 +43,7 @@ namespace MELTComponents {
             base.FixedUpdate();
         }
 
-        protected SkillDriverEvaluation? EvaluateSingleSkillDriver(in SkillDriverEvaluation currentSkillDriverEvaluation, AISkillDriver aiSkillDriver, float myHealthFraction) {
+        protected override SkillDriverEvaluation? EvaluateSingleSkillDriver(in SkillDriverEvaluation currentSkillDriverEvaluation, AISkillDriver aiSkillDriver, float myHealthFraction) {
             if (body && body.GetComponent<MelTComponent>()) {
                 if (aiSkillDriver is MELTAISkillDriver) {
                     var heatCount = body.GetBuffCount(MELTPlugin.MELTSurvivor.heatBuffIndex);

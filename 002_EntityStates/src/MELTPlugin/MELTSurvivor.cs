@@ -271,6 +271,10 @@ namespace MELTPlugin
             {
                 RegisterScepterStandalone();
             }
+            if (isInstalledClassicItems)
+            {
+                RegisterScepterClassic();
+            }
 
             CreateInteractible();
 
@@ -1945,6 +1949,8 @@ namespace MELTPlugin
 
             PrimarySetup();
             Primary2Setup();
+            PrimaryAltSetup();
+            Primary2AltSetup();
 
             SecondarySetup();
             Secondary2Setup();
@@ -1957,6 +1963,14 @@ namespace MELTPlugin
 
         private void RegisterStates()
         {
+            LoadoutAPI.AddSkill(typeof(EntityStates.MelTStates.MELTVentJump));
+            LoadoutAPI.AddSkill(typeof(EntityStates.MelTStates.MELTSpawnState));
+            LoadoutAPI.AddSkill(typeof(EntityStates.MelTStates.MELTBigLaserCharge));
+            LoadoutAPI.AddSkill(typeof(EntityStates.MelTStates.MELTBigBombCharge));
+            LoadoutAPI.AddSkill(typeof(EntityStates.MelTStates.MELTBigLaserFire));
+            LoadoutAPI.AddSkill(typeof(EntityStates.MelTTaunts.PointDown));
+            LoadoutAPI.AddSkill(typeof(EntityStates.MelTTaunts.Sit));
+            LoadoutAPI.AddSkill(typeof(EntityStates.MelTTaunts.Thonk));
         }
 
         private void PassiveSetup()
@@ -2425,7 +2439,7 @@ namespace MELTPlugin
                 LoadoutAPI.AddSkill(typeof(EntityStates.MelTStates.MelTWelder));
 
                 SkillDef alt1SkillDef1 = ScriptableObject.CreateInstance<SkillDef>();
-                    alt1SkillDef1.activationState = new EntityStates.SerializableEntityStateType(typeof(EntityStates.MelTStates.MELTBigLaserCharge));
+                    alt1SkillDef1.activationState = new EntityStates.SerializableEntityStateType(typeof(EntityStates.MelTStates.MELTBigBombCharge));
 
                 alt1SkillDef1.activationStateMachineName = "Weapon";
                 alt1SkillDef1.baseMaxStock = 1;

@@ -367,7 +367,7 @@ namespace MELTPlugin.States
             }
             
         }
-        public InterruptPriority GetMinimumInterruptPriority()
+        public override InterruptPriority GetMinimumInterruptPriority()
         {
             return InterruptPriority.Stun;
         }
