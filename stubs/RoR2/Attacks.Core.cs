@@ -52,8 +52,6 @@ namespace RoR2
             if (attacker && victim.gameObject == attacker) return hitSelf;
             return team == TeamIndex.None || TeamComponent.GetObjectTeam(victim.gameObject) != team;
         }
-
-        internal static void Damage(HealthComponent victim, DamageInfo info) => victim.TakeDamage(info);
     }
 
     /// <summary>Hits what the boxes of a HitBoxGroup overlap; each health component once until the ignore list is reset.</summary>
@@ -97,7 +95,7 @@ namespace RoR2
                 sum += pos;
                 ignoredHealthComponentList.Add(hc);
                 Vector3 away = attacker ? (pos - attacker.transform.position).normalized : Vector3.zero;
-                Targets.Damage(hc, new DamageInfo
+                hc.TakeDamage(new DamageInfo
                 {
                     damage = damage, crit = isCrit, attacker = attacker, inflictor = inflictor,
                     force = forceVector + away * pushAwayForce, position = pos,
@@ -153,7 +151,7 @@ namespace RoR2
         public bool DefaultHitCallback(ref BulletHit hit)
         {
             var hc = hit.hitHurtBox ? hit.hitHurtBox.healthComponent : (hit.entityObject ? hit.entityObject.GetComponent<HealthComponent>() : null);
-            if (hc) Targets.Damage(hc, new DamageInfo
+            if (hc) hc.TakeDamage(new DamageInfo
             {
                 damage = damage, crit = isCrit, attacker = owner, inflictor = weapon, force = hit.direction * force,
                 position = hit.point, procCoefficient = procCoefficient, damageType = damageType, damageColorIndex = damageColorIndex,
@@ -233,7 +231,7 @@ namespace RoR2
                 struck.Add(hc);
                 Vector3 pos = hb.transform.position, offset = pos - position;
                 float falloff = falloffModel == FalloffModel.Linear && radius > 0f ? Mathf.Clamp01(1f - offset.magnitude / radius) : 1f;
-                Targets.Damage(hc, new DamageInfo
+                hc.TakeDamage(new DamageInfo
                 {
                     damage = baseDamage * falloff, crit = crit, attacker = attacker, inflictor = inflictor,
                     force = offset.normalized * (baseForce * falloff) + bonusForce, position = pos,

@@ -138,6 +138,14 @@ namespace RoR2
                 component.effectData = effectData;
                 if (component.applyScale) go.transform.localScale = Vector3.one * effectData.scale;
             }
+            // A tracer effect takes the shot's start and end (origin) into its startPoint/endPoint before its first tick.
+            foreach (var c in go.GetComponents<MonoBehaviour>())
+            {
+                var t = c.GetType();
+                if (t.GetField("startPoint")?.FieldType != typeof(Vector3) || t.GetField("endPoint")?.FieldType != typeof(Vector3)) continue;
+                t.GetField("startPoint").SetValue(c, effectData.start);
+                t.GetField("endPoint").SetValue(c, effectData.origin);
+            }
             lastSpawnedEffect = go;
         }
 

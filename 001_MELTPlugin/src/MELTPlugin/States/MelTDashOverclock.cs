@@ -407,7 +407,7 @@ namespace MELTPlugin.States
                                             this.interupted = true;
                                             this.outer.SetNextState(new ToolbotDashImpact
                                             {
-                                                victimHealthComponent = base.healthComponent,
+                                                victimHealthComponent = hurtBox.healthComponent,
                                                 idealDirection = idealDirection,
                                                 damageBoostFromSpeed = this.GetDamageBoostFromSpeed(),
                                                 isCrit = attack.isCrit,
