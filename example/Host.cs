@@ -64,7 +64,7 @@ public static class Host
             case "spawn":
                 var team = Enum.Parse<TeamIndex>(a[2], true);
                 var pos = new Vector3(F(a[3]), 0f, F(a[4]));
-                GameObject body = BodyCatalog.FindBodyPrefab(a[1]);
+                GameObject body = BodyCatalog.FindBodyPrefab(a[1]) ?? Resources.Load<GameObject>("Prefabs/CharacterBodies/" + a[1]);
                 if (body) CharacterMaster.StandInSpawn(body, team, pos, false);
                 else
                 {
@@ -81,6 +81,7 @@ public static class Host
                 if (a[0] == "hold") StandInEngine.Run(F(a[^1])); else StandInEngine.Tick();
                 held.ForEach(b => Push(b, false));
                 break;
+            case "give": player.inventory.GiveItem((ItemIndex)int.Parse(a[1])); break;
             case "key": Input.PressKey(Enum.Parse<KeyCode>(a[1])); StandInEngine.Tick(); break;
             case "move": player.inputBank.moveVector = new Vector3(F(a[1]), 0f, F(a[2])); break;
             case "aim": player.inputBank.aimDirection = new Vector3(F(a[1]), F(a[2]), F(a[3])); break;

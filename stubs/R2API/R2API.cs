@@ -149,8 +149,9 @@ namespace R2API
         {
             var achievement = new T();
             Unlockables[achievement.UnlockableIdentifier] = achievement;
-            achievement.OnInstall();
         }
+        // The game installs the achievements when it loads its content, after every plugin's Awake.
+        static UnlockablesAPI() { ContentManager.collectContentPackProviders += _ => { foreach (var a in Unlockables.Values) a.OnInstall(); }; }
     }
 
     public abstract class ModdedUnlockableAndAchievement<TSpriteProvider>

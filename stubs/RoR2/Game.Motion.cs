@@ -63,6 +63,8 @@ namespace RoR2
         {
             var flat = new Vector3(moveVector.x, 0f, moveVector.z);
             if (flat != Vector3.zero) forward = flat.normalized;
+            var face = new Vector3(forward.x, 0f, forward.z);
+            if (targetTransform && face != Vector3.zero) targetTransform.rotation = Quaternion.LookRotation(face);
         }
     }
 

@@ -100,8 +100,8 @@ namespace EntityStates.NullifierMonster
 {
     public class DeathState : GenericCharacterDeath
     {
-        public static GameObject deathPreExplosionVFX;
-        public static GameObject deathExplosionEffect;
+        public static GameObject deathPreExplosionVFX = Resources.Load<GameObject>("prefabs/effects/NullifierPreDeathVFX");
+        public static GameObject deathExplosionEffect = Resources.Load<GameObject>("prefabs/effects/NullifierDeathExplosion");
     }
 }
 

@@ -183,7 +183,7 @@ namespace EntityStates
         {
             base.FixedUpdate();
             var ib = inputBank;
-            if (!isAuthority || !ib) return;
+            if (!isAuthority || !ib || healthComponent && healthComponent.isFrozen) return;   // frozen: no moves, no skills
             Vector3 move = ib.moveVector;
             var motor = characterMotor; var body = characterBody;
             if (motor)
@@ -218,7 +218,7 @@ namespace EntityStates
 
     public class GenericCharacterDeath : BaseState
     {
-        public static GameObject voidDeathEffect;
+        public static GameObject voidDeathEffect = Resources.Load<GameObject>("prefabs/effects/VoidDeathEffect");
         public override InterruptPriority GetMinimumInterruptPriority() => InterruptPriority.Death;
     }
 

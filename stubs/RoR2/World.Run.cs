@@ -115,7 +115,7 @@ namespace RoR2
             if (instance)
             {
                 if (Run.instance) Run.instance.stageClearCount++;
-                Destroy(instance.gameObject);
+                DestroyImmediate(instance.gameObject);
             }
             SceneManager.LoadScene(sceneName);
             var go = new GameObject("Stage: " + sceneName);

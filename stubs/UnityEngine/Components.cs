@@ -293,17 +293,14 @@ namespace UnityEngine
                 if ((near - bc).magnitude > br + 1e-3f) return false;
                 float Dist(float x) { var p = o + d * x; return (c.ClosestPoint(p) - p).magnitude; }
                 float lo = Math.Max(0, along - br), hi = Math.Min(Math.Min(max, 1e5f), along + br);
-                if (Dist(0) <= 1e-5f) t = 0;
-                else
-                {
-                    if (hi < lo) return false;
-                    for (int i = 0; i < 60; i++) { float m1 = lo + (hi - lo) / 3, m2 = hi - (hi - lo) / 3; if (Dist(m1) <= Dist(m2)) hi = m2; else lo = m1; }
-                    float tmin = (lo + hi) / 2;
-                    if (Dist(tmin) > 1e-3f) return false;
-                    lo = 0; hi = tmin;
-                    for (int i = 0; i < 40; i++) { float m = (lo + hi) / 2; if (Dist(m) > 1e-4f) lo = m; else hi = m; }
-                    t = hi;
-                }
+                if (Dist(0) <= 1e-5f) return false;   // a ray starting inside a collider does not hit it
+                if (hi < lo) return false;
+                for (int i = 0; i < 60; i++) { float m1 = lo + (hi - lo) / 3, m2 = hi - (hi - lo) / 3; if (Dist(m1) <= Dist(m2)) hi = m2; else lo = m1; }
+                float tmin = (lo + hi) / 2;
+                if (Dist(tmin) > 1e-3f) return false;
+                lo = 0; hi = tmin;
+                for (int i = 0; i < 40; i++) { float m = (lo + hi) / 2; if (Dist(m) > 1e-4f) lo = m; else hi = m; }
+                t = hi;
             }
             if (t > max) return false;
             var point = o + d * t; var outside = point - d * 0.01f;

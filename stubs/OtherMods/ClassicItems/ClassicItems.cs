@@ -10,8 +10,8 @@ namespace ThinkInvisible.ClassicItems
 
     public class Scepter_V2
     {
+        public static readonly ItemIndex Index = (ItemIndex)1001;   // before instance: its skills read it
         public static readonly Scepter_V2 instance = new Scepter_V2();
-        public static readonly ItemIndex Index = (ItemIndex)1001;
         readonly ScepterSkills skills = new ScepterSkills(Index);
         public bool RegisterScepterSkill(SkillDef replacingDef, string targetBodyName, SkillSlot targetSlot, int targetVariant) =>
             skills.Register(replacingDef, targetBodyName, targetSlot, targetVariant);
