@@ -59,6 +59,7 @@ public static class Host
                 for (int i = 2; i < a.Length && i - 2 < slots.Length; i++)
                     slots[i - 2].SetBaseSkill(slots[i - 2].skillFamily.variants[int.Parse(a[i])].skillDef);
                 hud.targetBody = player;
+                StandInEngine.Tick();
                 Console.WriteLine("spawned " + player.name);
                 break;
             case "spawn":
@@ -72,6 +73,7 @@ public static class Host
                     master.teamIndex = team;
                     master.SpawnBody(master.bodyPrefab, pos, Quaternion.identity);
                 }
+                StandInEngine.Tick();
                 Console.WriteLine("spawned " + a[1]);
                 break;
             case "hold":

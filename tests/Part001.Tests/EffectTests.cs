@@ -59,7 +59,6 @@ public class EffectTests
         Game.Fresh();
         Host.Execute("wait 0.5");
         Host.Execute("survivor MELTBody");
-        Host.Execute("wait 0.02");
         var crosshair = Host.hud.crosshairInstance;
         Assert.Equal("MELTCrosshairDisplay(Clone)", crosshair.name);
         Assert.Equal(0.5f, crosshair.GetComponent<MELTGlobalTimeRotator>().speed);

@@ -70,7 +70,6 @@ public class EffectTests
         float speed = MELTSurvivor.configLaserSpeed.Value;
         Host.Execute("wait 0.5");
         Host.Execute("survivor MEL-T");
-        Host.Execute("wait 0.02");
         var crosshair = Host.hud.crosshairInstance;
         Assert.Equal(speed, crosshair.GetComponent<MELTGlobalTimeRotator>().speed);
         Assert.Equal(Mod(90f * speed), ZAngle(crosshair.transform), 2);
