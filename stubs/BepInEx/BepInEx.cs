@@ -15,16 +15,15 @@ namespace BepInEx
     [AttributeUsage(AttributeTargets.Class)]
     public class BepInPlugin : Attribute
     {
-        public string GUID, Name, Version;
-        public BepInPlugin(string guid, string name, string version) { GUID = guid; Name = name; Version = version; }
+        public string GUID;
+        public BepInPlugin(string guid, string name, string version) { GUID = guid; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class BepInDependency : Attribute
     {
         public enum DependencyFlags { HardDependency = 1, SoftDependency = 2 }
-        public string DependencyGUID; public DependencyFlags Flags;
-        public BepInDependency(string guid, DependencyFlags flags = DependencyFlags.HardDependency) { DependencyGUID = guid; Flags = flags; }
+        public BepInDependency(string guid, DependencyFlags flags = DependencyFlags.HardDependency) { }
     }
 
     public static class Paths
@@ -105,7 +104,7 @@ namespace BepInEx.Bootstrap
 {
     public class PluginInfo
     {
-        public BepInPlugin Metadata; public string Location; public BaseUnityPlugin Instance;
+        public BepInPlugin Metadata; public BaseUnityPlugin Instance;
     }
 
     public static class Chainloader
@@ -132,7 +131,7 @@ namespace BepInEx.Bootstrap
                 {
                     var meta = t.GetCustomAttribute<BepInPlugin>();
                     if (meta == null || t.IsAbstract || !typeof(BaseUnityPlugin).IsAssignableFrom(t) || PluginInfos.ContainsKey(meta.GUID)) continue;
-                    var info = new PluginInfo { Metadata = meta, Location = file };
+                    var info = new PluginInfo { Metadata = meta };
                     PluginInfos[meta.GUID] = info;
                     found.Add((t, info));
                 }

@@ -9,9 +9,7 @@ using RoR2.ContentManagement;
 using RoR2.Skills;
 using UnityEngine;
 using UnityEngine.Networking;
-using R2API.Networking;
 using R2API.Networking.Interfaces;
-using R2API.Utils;
 
 namespace R2API
 {
@@ -89,8 +87,7 @@ namespace R2API
         {
             SkinDef skin = ScriptableObject.CreateInstance<SkinDef>();
             skin.name = info.Name; skin.nameToken = info.NameToken; skin.icon = info.Icon; skin.unlockableName = info.UnlockableName;
-            skin.rootObject = info.RootObject; skin.baseSkins = info.BaseSkins; skin.rendererInfos = info.RendererInfos; skin.meshReplacements = info.MeshReplacements;
-            skin.gameObjectActivations = info.GameObjectActivations; skin.projectileGhostReplacements = info.ProjectileGhostReplacements; skin.minionSkinReplacements = info.MinionSkinReplacements;
+            skin.rootObject = info.RootObject; skin.rendererInfos = info.RendererInfos; skin.meshReplacements = info.MeshReplacements;
             return skin;
         }
     }
@@ -137,9 +134,7 @@ namespace R2API
 
     public class CustomSpriteProvider
     {
-        public string Path;
-        public CustomSpriteProvider(string path) { Path = path; }
-        public Sprite Sprite => ResourcesAPI.Load<Sprite>(Path);
+        public CustomSpriteProvider(string path) { }
     }
 
     public static class UnlockablesAPI
@@ -187,18 +182,16 @@ namespace R2API.Utils
     [AttributeUsage(AttributeTargets.Class)]
     public class R2APISubmoduleDependency : Attribute
     {
-        public string[] SubmoduleNames;
-        public R2APISubmoduleDependency(params string[] submoduleNames) { SubmoduleNames = submoduleNames; }
+        public R2APISubmoduleDependency(params string[] submoduleNames) { }
     }
 
-    public enum CompatibilityLevel { NoNeedForSync, EveryoneMustHaveMod }
-    public enum VersionStrictness { DifferentModVersionsAreOk, EveryoneNeedSameModVersion }
+    public enum CompatibilityLevel { EveryoneMustHaveMod }
+    public enum VersionStrictness { EveryoneNeedSameModVersion }
 
     [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Class)]
     public class NetworkCompatibility : Attribute
     {
-        public CompatibilityLevel CompatibilityLevel; public VersionStrictness VersionStrictness;
-        public NetworkCompatibility(CompatibilityLevel level, VersionStrictness strictness) { CompatibilityLevel = level; VersionStrictness = strictness; }
+        public NetworkCompatibility(CompatibilityLevel level, VersionStrictness strictness) { }
     }
 
     public static class Reflection

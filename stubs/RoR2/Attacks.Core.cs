@@ -128,7 +128,6 @@ namespace RoR2
         {
             public GameObject entityObject;
             public HurtBox hitHurtBox;
-            public Collider collider;
             public Vector3 point, direction;
             public float distance;
         }
@@ -174,7 +173,6 @@ namespace RoR2
             {
                 hit.distance = (ground.point - origin).magnitude;
                 hit.point = ground.point;
-                hit.collider = ground.collider;
                 hit.entityObject = ground.collider ? ground.collider.gameObject : null;
             }
             float probe = Math.Max(radius, 0.05f);
@@ -191,7 +189,7 @@ namespace RoR2
                 }
                 float t = Vector3.Dot(onRay - origin, dir);
                 if ((onCollider - onRay).magnitude > probe || t > hit.distance) continue;
-                hit = new BulletHit { direction = dir, distance = t, point = onCollider, collider = col, hitHurtBox = hb, entityObject = hb.healthComponent.gameObject };
+                hit = new BulletHit { direction = dir, distance = t, point = onCollider, hitHurtBox = hb, entityObject = hb.healthComponent.gameObject };
             }
             if (hit.entityObject && hitCallback != null) hitCallback(ref hit);
             if (tracerEffectPrefab) EffectManager.SpawnEffect(tracerEffectPrefab, new EffectData { origin = hit.point, start = MuzzlePosition() }, true);

@@ -43,7 +43,6 @@ namespace RoR2
         public float crit { get; set; }
         public float acceleration { get; set; }
         public float jumpPower { get; set; }
-        public int maxJumpCount { get; set; }
         public float spreadBloomAngle { get; private set; }
         public float aimTimer { get; private set; }
         public bool outOfDanger => outOfDangerStopwatch >= 7f;
@@ -59,12 +58,10 @@ namespace RoR2
         public HealthComponent healthComponent => GetComponent<HealthComponent>();
         public TeamComponent teamComponent => GetComponent<TeamComponent>();
         public CharacterMotor characterMotor => GetComponent<CharacterMotor>();
-        public CharacterDirection characterDirection => GetComponent<CharacterDirection>();
         public InputBankTest inputBank => GetComponent<InputBankTest>();
         public SkillLocator skillLocator => GetComponent<SkillLocator>();
         public ModelLocator modelLocator => GetComponent<ModelLocator>();
         public Vector3 corePosition => overrideCoreTransform ? overrideCoreTransform.position : transform.position;
-        public Vector3 footPosition => transform.position;
         public Vector3 aimOrigin => aimOriginTransform ? aimOriginTransform.position : transform.position + Vector3.up;
         public HurtBox mainHurtBox
         {
@@ -158,7 +155,6 @@ namespace RoR2
             armor = baseArmor + levelArmor * l;
             acceleration = baseAcceleration;
             jumpPower = baseJumpPower + levelJumpPower * l;
-            maxJumpCount = baseJumpCount;
             float move = baseMoveSpeed + levelMoveSpeed * l;
             // The game's own buffs that change stats here.
             if (HasBuff(BuffCatalog.armorBoost)) armor += 100f;
@@ -227,8 +223,6 @@ namespace RoR2
 
         public Inventory inventory => GetComponent<Inventory>();
         public CharacterBody GetBody() => bodyInstance ? bodyInstance.GetComponent<CharacterBody>() : null;
-        public GameObject GetBodyObject() => bodyInstance ? bodyInstance : null;
-        public bool hasBody => bodyInstance;
 
         public CharacterBody SpawnBody(GameObject prefab, Vector3 position, Quaternion rotation)
         {
@@ -292,9 +286,9 @@ namespace RoR2
         SlowOnHit = 1 << 4, CrippleOnHit = 1 << 5, BypassOneShotProtection = 1 << 6
     }
 
-    public enum DamageColorIndex { Default, Bleed, Item }
+    public enum DamageColorIndex { Bleed, Item }
 
-    public struct ProcChainMask { public uint mask; }
+    public struct ProcChainMask { }
 
     public class DamageInfo
     {
@@ -314,8 +308,6 @@ namespace RoR2
         public bool dontShowHealthbar;
         public float fullHealth { get; private set; } = 100f;
         public float fullShield { get; private set; }
-        public float fullCombinedHealth => fullHealth + fullShield;
-        public float combinedHealth => health + shield + barrier;
         public bool alive => health > 0f;
         public float frozenTimer;                  // stand-in: time left frozen
         public bool isFrozen => frozenTimer > 0f;
@@ -361,9 +353,6 @@ namespace RoR2
         public void TakeDamageForce(DamageInfo info, bool alwaysApply = false, bool disableAirControlUntilCollision = false)
             => ApplyForce(info.force, disableAirControlUntilCollision);
 
-        public void TakeDamageForce(Vector3 force, bool alwaysApply = false, bool disableAirControlUntilCollision = false)
-            => ApplyForce(force, disableAirControlUntilCollision);
-
         void ApplyForce(Vector3 force, bool disableAirControl)
         {
             var motor = GetComponent<CharacterMotor>();
@@ -380,7 +369,7 @@ namespace RoR2
         }
     }
 
-    public enum TeamIndex { None = -1, Neutral, Player, Monster, Count }
+    public enum TeamIndex { None = -1, Neutral, Player, Monster }
 
     public class TeamComponent : MonoBehaviour
     {
@@ -399,8 +388,6 @@ namespace RoR2
         public TeamIndex teamIndex = TeamIndex.None;
     }
 
-    public class TeamManager { }
-
     public class HurtBox : MonoBehaviour
     {
         public enum DamageModifier { Normal }
@@ -409,7 +396,6 @@ namespace RoR2
         public DamageModifier damageModifier;
         public HurtBoxGroup hurtBoxGroup;
         public int indexInGroup;
-        public Collider collider => GetComponent<Collider>();
     }
 
     public class HurtBoxGroup : MonoBehaviour

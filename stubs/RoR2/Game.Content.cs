@@ -38,7 +38,6 @@ namespace RoR2
             }
         }
 
-        public static int buffCount => defs.Count;
         public static BuffDef GetBuffDef(BuffIndex index) => index >= 0 && (int)index < defs.Count ? defs[(int)index] : null;
         public static BuffIndex FindBuffIndex(string name) { int i = defs.FindIndex(d => d && d.name == name); return (BuffIndex)i; }
 
@@ -59,7 +58,7 @@ namespace RoR2
     {
         public GameObject bodyPrefab, displayPrefab;
         public Color primaryColor;
-        public string unlockableName, descriptionToken, outroFlavorToken, displayNameToken;
+        public string unlockableName, descriptionToken, outroFlavorToken;
         public int survivorIndex = -1;
     }
 
@@ -80,7 +79,6 @@ namespace RoR2
     {
         static readonly List<GameObject> prefabs = new List<GameObject>();
         public static event Action<List<GameObject>> getAdditionalEntries;
-        public static IEnumerable<GameObject> allBodyPrefabs => prefabs;
         public static GameObject GetBodyPrefab(int index) => index >= 0 && index < prefabs.Count ? prefabs[index] : null;
         public static int FindBodyIndex(string name) => prefabs.FindIndex(p => p && p.name == name);
         public static GameObject FindBodyPrefab(string name) => GetBodyPrefab(FindBodyIndex(name));
@@ -104,7 +102,6 @@ namespace RoR2
     {
         static readonly List<GameObject> prefabs = new List<GameObject>();
         public static event Action<List<GameObject>> getAdditionalEntries;
-        public static IEnumerable<GameObject> allMasters => prefabs;
         public static GameObject FindMasterPrefab(string name) => prefabs.Find(p => p && p.name == name);
 
         internal static void StandInLoad(ContentPack all)
@@ -121,27 +118,6 @@ namespace RoR2
     public class EffectDef
     {
         public GameObject prefab;
-        public EffectIndex index = EffectIndex.Invalid;
-    }
-
-    public static class EffectCatalog
-    {
-        static readonly List<EffectDef> defs = new List<EffectDef>();
-        public static int effectCount => defs.Count;
-        public static EffectDef GetEffectDef(EffectIndex index) => index >= 0 && (int)index < defs.Count ? defs[(int)index] : null;
-
-        internal static void StandInLoad(ContentPack all)
-        {
-            defs.Clear();
-            foreach (var def in all.effectDefs)
-            {
-                if (def == null) continue;
-                def.index = (EffectIndex)defs.Count;
-                defs.Add(def);
-                var component = def.prefab ? def.prefab.GetComponent<EffectComponent>() : null;
-                if (component) component.effectIndex = def.index;
-            }
-        }
     }
 }
 
@@ -155,7 +131,6 @@ namespace RoR2.ContentManagement
 
     public class ContentPack
     {
-        public string identifier;
         public ContentList<SurvivorDef> survivorDefs = new ContentList<SurvivorDef>();
         public ContentList<GameObject> bodyPrefabs = new ContentList<GameObject>();
         public ContentList<GameObject> masterPrefabs = new ContentList<GameObject>();
@@ -195,7 +170,7 @@ namespace RoR2.ContentManagement
         public delegate void AddContentPackProviderDelegate(IContentPackProvider provider);
         public static event Action<AddContentPackProviderDelegate> collectContentPackProviders;
 
-        // Stand-in: what the last load did, provider by provider, and all content merged.
+        // Stand-in: what the last load did, provider by provider.
         public class LoadedProvider
         {
             public IContentPackProvider provider;
@@ -203,7 +178,6 @@ namespace RoR2.ContentManagement
             public float staticProgress, generateProgress, finalizeProgress;
         }
         public static readonly List<LoadedProvider> loadedProviders = new List<LoadedProvider>();
-        public static ContentPack allContent { get; private set; } = new ContentPack();
 
         // Stand-in entry: collects the providers, runs each one's three steps to the end, and fills every catalog.
         // A catalog takes part by having `static void StandInLoad(ContentPack all)` (any visibility) in this assembly.
@@ -212,14 +186,13 @@ namespace RoR2.ContentManagement
             var providers = new List<IContentPackProvider>();
             collectContentPackProviders?.Invoke(p => { if (p != null) providers.Add(p); });
             loadedProviders.Clear();
-            var all = new ContentPack { identifier = "all" };
+            var all = new ContentPack();
             foreach (var p in providers)
             {
                 var loaded = new LoadedProvider { provider = p };
                 var s = new LoadStaticContentAsyncArgs(); Drive(p.LoadStaticContentAsync(s));
                 var g = new GetContentPackAsyncArgs(); Drive(p.GenerateContentPackAsync(g));
                 var f = new FinalizeAsyncArgs(); Drive(p.FinalizeAsync(f));
-                g.output.identifier = p.identifier;
                 loaded.pack = g.output;
                 loaded.staticProgress = s.progress; loaded.generateProgress = g.progress; loaded.finalizeProgress = f.progress;
                 loadedProviders.Add(loaded);
@@ -227,7 +200,6 @@ namespace RoR2.ContentManagement
                 Debug.Log("Content pack " + p.identifier + ": " + g.output.bodyPrefabs.Count + " bodies, " + g.output.survivorDefs.Count + " survivors, " + g.output.buffDefs.Count + " buffs, "
                     + g.output.skillDefs.Count + " skills, " + g.output.entityStateTypes.Count + " states");
             }
-            allContent = all;
             foreach (var t in typeof(ContentManager).Assembly.GetTypes())
                 t.GetMethod("StandInLoad", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(ContentPack) }, null)?.Invoke(null, new object[] { all });
         }

@@ -59,15 +59,11 @@ namespace RoR2
         public struct GameObjectActivation { }
         public struct MeshReplacement { public Renderer renderer; public Mesh mesh; }
 
-        public SkinDef[] baseSkins = new SkinDef[0];
         public Sprite icon;
         public string nameToken, unlockableName;
         public GameObject rootObject;
         public CharacterModel.RendererInfo[] rendererInfos = new CharacterModel.RendererInfo[0];
         public MeshReplacement[] meshReplacements = new MeshReplacement[0];
-        public GameObjectActivation[] gameObjectActivations = new GameObjectActivation[0];
-        public ProjectileGhostReplacement[] projectileGhostReplacements = new ProjectileGhostReplacement[0];
-        public MinionSkinReplacement[] minionSkinReplacements = new MinionSkinReplacement[0];
     }
 
     public class FootstepHandler : MonoBehaviour
@@ -88,9 +84,6 @@ namespace RoR2
         public Vector2 recoil;
         public Vector3 idealLocalCameraPos;
         public bool dontRaycastToPivot;
-
-        public void AddRecoil(float verticalMin, float verticalMax, float horizontalMin, float horizontalMax)
-            => recoil = new Vector2(recoil.x + (horizontalMin + horizontalMax) * 0.5f, recoil.y + (verticalMin + verticalMax) * 0.5f);
     }
 
     public class SfxLocator : MonoBehaviour
@@ -122,15 +115,14 @@ namespace RoR2
 
     public static class EffectManager
     {
-        // Stand-in: names of the effects spawned, oldest first (the last 500), and the last live instance.
+        // Stand-in: names of the effects spawned, oldest first (the last 500).
         public static readonly List<string> spawnedEffects = new List<string>();
-        public static GameObject lastSpawnedEffect;
 
         public static void SpawnEffect(GameObject effectPrefab, EffectData effectData, bool transmit)
         {
             effectData = effectData ?? new EffectData();
             Record(spawnedEffects, effectPrefab ? effectPrefab.name : "(none)", "effect", "at " + effectData.origin);
-            if (!effectPrefab) { lastSpawnedEffect = null; return; }
+            if (!effectPrefab) return;
             var go = UnityEngine.Object.Instantiate(effectPrefab, effectData.origin, effectData.rotation);
             var component = go.GetComponent<EffectComponent>();
             if (component)
@@ -138,15 +130,6 @@ namespace RoR2
                 component.effectData = effectData;
                 if (component.applyScale) go.transform.localScale = Vector3.one * effectData.scale;
             }
-            // A tracer effect takes the shot's start and end (origin) into its startPoint/endPoint before its first tick.
-            foreach (var c in go.GetComponents<MonoBehaviour>())
-            {
-                var t = c.GetType();
-                if (t.GetField("startPoint")?.FieldType != typeof(Vector3) || t.GetField("endPoint")?.FieldType != typeof(Vector3)) continue;
-                t.GetField("startPoint").SetValue(c, effectData.start);
-                t.GetField("endPoint").SetValue(c, effectData.origin);
-            }
-            lastSpawnedEffect = go;
         }
 
         public static void SimpleMuzzleFlash(GameObject effectPrefab, GameObject obj, string muzzleName, bool transmit)
@@ -249,6 +232,5 @@ namespace HG
     public static class CollectionPool<T, TCollection> where TCollection : ICollection<T>, new()
     {
         public static TCollection RentCollection() => new TCollection();
-        public static void ReturnCollection(TCollection collection) => collection.Clear();
     }
 }

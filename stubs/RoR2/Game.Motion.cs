@@ -14,7 +14,6 @@ namespace RoR2
         public CharacterDirection characterDirection;
         bool grounded = true;
         public bool isGrounded => grounded;
-        public int jumpCount;
 
         public void ApplyForce(Vector3 force, bool alwaysApply = false, bool disableAirControlUntilCollision = false)
         {
@@ -41,7 +40,7 @@ namespace RoR2
             if (pos.y <= 0f)
             {
                 pos.y = 0f;
-                if (!grounded) { grounded = true; jumpCount = 0; disableAirControlUntilCollision = false; }
+                if (!grounded) { grounded = true; disableAirControlUntilCollision = false; }
                 if (velocity.y < 0f) velocity.y = 0f;
             }
             else if (grounded && velocity.y <= 0f) pos.y = 0f;
@@ -74,7 +73,6 @@ namespace RoR2
         {
             public bool down, wasDown;
             public bool justPressed => down && !wasDown;
-            public bool justReleased => !down && wasDown;
             public void PushState(bool newState) => down = newState;
         }
 
@@ -83,8 +81,6 @@ namespace RoR2
         public Vector3 aimDirection { get => aim; set => aim = value == Vector3.zero ? aim : value.normalized; }
         public Vector3 aimOrigin { get { var body = GetComponent<CharacterBody>(); return body ? body.aimOrigin : transform.position; } }
         public ButtonState skill1, skill2, skill3, skill4, jump, sprint, activateEquipment, interact;
-
-        public Ray GetAimRay() => new Ray(aimOrigin, aimDirection);
 
         // After every step's updates, what was down becomes the last state, so justPressed holds for one step.
         void Update()

@@ -186,8 +186,5 @@ namespace RoR2.Projectile
             getAdditionalEntries?.Invoke(list);
             foreach (var p in list) if (p && !prefabs.Contains(p)) prefabs.Add(p);
         }
-
-        public static int FindProjectileIndex(string name) => prefabs.FindIndex(p => p.name == name);
-        public static GameObject GetProjectilePrefab(int index) => index >= 0 && index < prefabs.Count ? prefabs[index] : null;
     }
 }

@@ -51,9 +51,7 @@ namespace RoR2
         public class Node
         {
             public readonly string name;
-            public readonly bool isFolder;
-            public readonly Node parent;
-            public Node(string name, bool isFolder, Node parent = null) { this.name = name; this.isFolder = isFolder; this.parent = parent; }
+            public Node(string name, bool isFolder, Node parent = null) { this.name = name; }
         }
     }
 
@@ -78,18 +76,6 @@ namespace RoR2
             if (skill == utility) return SkillSlot.Utility;
             if (skill == special) return SkillSlot.Special;
             return SkillSlot.None;
-        }
-
-        public GenericSkill GetSkill(SkillSlot slot)
-        {
-            switch (slot)
-            {
-                case SkillSlot.Primary: return primary;
-                case SkillSlot.Secondary: return secondary;
-                case SkillSlot.Utility: return utility;
-                case SkillSlot.Special: return special;
-                default: return null;
-            }
         }
     }
 

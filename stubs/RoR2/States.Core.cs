@@ -7,7 +7,7 @@ using UnityEngine;
 
 namespace EntityStates
 {
-    public enum InterruptPriority { Any, Skill, PrioritySkill, Pain, Stun, Frozen, Vehicle, Death }
+    public enum InterruptPriority { Any, Skill, PrioritySkill, Stun, Vehicle, Death }
 
     [Serializable]
     public struct SerializableEntityStateType
@@ -131,7 +131,7 @@ namespace EntityStates
 
     public class BaseState : EntityState
     {
-        public float damageStat, critStat, attackSpeedStat = 1f, moveSpeedStat;
+        public float damageStat, critStat, attackSpeedStat = 1f;
 
         public override void OnEnter()
         {
@@ -141,7 +141,6 @@ namespace EntityStates
             damageStat = body.damage;
             critStat = body.crit;
             attackSpeedStat = body.attackSpeed;
-            moveSpeedStat = body.moveSpeed;
         }
     }
 

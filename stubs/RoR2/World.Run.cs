@@ -6,7 +6,7 @@ using UnityEngine.SceneManagement;
 
 namespace RoR2
 {
-    public enum DifficultyIndex { Invalid = -1, Easy, Normal, Hard }
+    public enum DifficultyIndex { Easy, Normal, Hard }
 
     public class DifficultyDef
     {
@@ -99,7 +99,6 @@ namespace RoR2
     {
         static Stage current;
         public static Stage instance => current ? current : null;
-        public SceneDef sceneDef;
         SceneDef nextScene;
 
         public void BeginAdvanceStage(SceneDef destination) { nextScene = destination; }
@@ -120,7 +119,6 @@ namespace RoR2
             SceneManager.LoadScene(sceneName);
             var go = new GameObject("Stage: " + sceneName);
             current = go.AddComponent<Stage>();
-            current.sceneDef = SceneCatalog.GetSceneDefFromSceneName(sceneName);
             go.AddComponent<SceneDirector>();
             Debug.Log("Scene loaded: " + sceneName + (Run.instance ? ", stages cleared " + Run.instance.stageClearCount : ""));
             return current;
@@ -129,11 +127,9 @@ namespace RoR2
 
     public class SceneDirector : MonoBehaviour
     {
-        public bool populated;
-
         void Start() => On.RoR2.SceneDirector.InvokeStart(this);
 
-        internal void StartCore() { populated = true; }
+        internal void StartCore() { }
     }
 
     public static class Chat
@@ -151,8 +147,6 @@ namespace RoR2
             Console.WriteLine("[chat] " + message.baseToken);
         }
     }
-
-    public class MusicController : MonoBehaviour { }
 
     // The game's record of granted unlockables (achievements grant them through here).
     public static class UnlockableCatalog

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
@@ -11,11 +10,11 @@ namespace UnityEngine
         static readonly Dictionary<string, Shader> named = new Dictionary<string, Shader>();
         public static Shader Find(string name) { if (!named.TryGetValue(name, out var s)) named[name] = s = new Shader { name = name }; return s; }
     }
-    public class Texture : Object { public int width { get; set; } public int height { get; set; } }
-    public class Texture2D : Texture { public Texture2D() { } public Texture2D(int width, int height) { this.width = width; this.height = height; } }
-    public class Sprite : Object { public Texture2D texture { get; set; } }
+    public class Texture : Object { }
+    public class Texture2D : Texture { }
+    public class Sprite : Object { }
     public class Mesh : Object { }
-    public class PhysicMaterial : Object { public PhysicMaterial() { } public PhysicMaterial(string name) { this.name = name; } }
+    public class PhysicMaterial : Object { }
 
     public class Material : Object
     {
@@ -31,39 +30,26 @@ namespace UnityEngine
             foreach (var p in source.floats) floats[p.Key] = p.Value;
         }
         public Shader shader { get; set; }
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
         public void SetTexture(string name, Texture value) => textures[name] = value;
         public Texture GetTexture(string name) => textures.TryGetValue(name, out var t) ? t : null;
         public void SetColor(string name, Color value) => colors[name] = value;
-        public Color GetColor(string name) => colors.TryGetValue(name, out var c) ? c : Color.white;
         public void SetFloat(string name, float value) => floats[name] = value;
-        public float GetFloat(string name) => floats.TryGetValue(name, out var f) ? f : 0f;
-        public bool HasProperty(string name) => textures.ContainsKey(name) || colors.ContainsKey(name) || floats.ContainsKey(name);
     }
 
     public class Renderer : Component
     {
         [SerializeField] Material m_Material;
-        [SerializeField] bool m_Enabled = true;
-        [SerializeField] ShadowCastingMode m_Shadow = ShadowCastingMode.On;
-        public bool enabled { get => m_Enabled; set => m_Enabled = value; }
-        public Material sharedMaterial { get => m_Material; set => m_Material = value; }
         public Material material { get => m_Material; set => m_Material = value; }
-        public ShadowCastingMode shadowCastingMode { get => m_Shadow; set => m_Shadow = value; }
     }
     public class MeshRenderer : Renderer { }
     public class SkinnedMeshRenderer : Renderer { [SerializeField] Mesh m_Mesh; public Mesh sharedMesh { get => m_Mesh; set => m_Mesh = value; } }
-    public class MeshFilter : Component { [SerializeField] Mesh m_Mesh; public Mesh sharedMesh { get => m_Mesh; set => m_Mesh = value; } public Mesh mesh { get => m_Mesh; set => m_Mesh = value; } }
 
     public class LineRenderer : Renderer
     {
         [SerializeField] Vector3[] m_Positions = new Vector3[2];
         [SerializeField] Color m_StartColor = Color.white, m_EndColor = Color.white;
         [SerializeField] float m_StartWidth = 1f, m_EndWidth = 1f;
-        public int positionCount { get => m_Positions.Length; set => Array.Resize(ref m_Positions, value); }
         public void SetPositions(Vector3[] positions) => m_Positions = (Vector3[])positions.Clone();
-        public void SetPosition(int index, Vector3 position) => m_Positions[index] = position;
         public Vector3 GetPosition(int index) => m_Positions[index];
         public Color startColor { get => m_StartColor; set => m_StartColor = value; }
         public Color endColor { get => m_EndColor; set => m_EndColor = value; }
@@ -79,7 +65,6 @@ namespace UnityEngine
         public float startWidth { get => m_StartWidth; set => m_StartWidth = value; }
         public float endWidth { get => m_EndWidth; set => m_EndWidth = value; }
         public float time { get => m_Time; set => m_Time = value; }
-        public void Clear() { }
     }
 
     public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
@@ -87,20 +72,18 @@ namespace UnityEngine
     public class ParticleSystem : Component
     {
         [SerializeField] bool m_Playing, m_Emitting;
-        public bool isPlaying => m_Playing;
         public bool isEmitting => m_Emitting;
         public void Play(bool withChildren = true) { foreach (var p in Each(withChildren)) p.m_Playing = p.m_Emitting = true; }
         public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting)
         {
             foreach (var p in Each(withChildren)) { p.m_Emitting = false; p.m_Playing = stopBehavior == ParticleSystemStopBehavior.StopEmitting && p.m_Playing; }
         }
-        public void Clear(bool withChildren = true) { }
         IEnumerable<ParticleSystem> Each(bool children) => children ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
     }
 
     public class Camera : Behaviour { }
 
-    public enum LightType { Spot, Directional, Point }
+    public enum LightType { Point }
     public class Light : Behaviour
     {
         [SerializeField] float m_SpotAngle = 30f, m_Range = 10f, m_Intensity = 1f;
@@ -118,33 +101,23 @@ namespace UnityEngine
         readonly List<string> layers = new List<string> { "Base Layer" };
         readonly Dictionary<int, float> weights = new Dictionary<int, float>();
         readonly Dictionary<string, float> floats = new Dictionary<string, float>();
-        readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
         readonly Dictionary<int, string> states = new Dictionary<int, string>();
-        public float speed { get; set; } = 1f;
         public int GetLayerIndex(string layerName)
         {
             int i = layers.IndexOf(layerName);
             if (i < 0) { layers.Add(layerName); i = layers.Count - 1; }
             return i;
         }
-        public string GetLayerName(int layerIndex) => layerIndex >= 0 && layerIndex < layers.Count ? layers[layerIndex] : null;
-        public int layerCount => layers.Count;
         public void SetLayerWeight(int layerIndex, float weight) => weights[layerIndex] = weight;
         public float GetLayerWeight(int layerIndex) => weights.TryGetValue(layerIndex, out var w) ? w : layerIndex == 0 ? 1f : 0f;
         public void SetFloat(string name, float value) => floats[name] = value;
-        public float GetFloat(string name) => floats.TryGetValue(name, out var f) ? f : 0f;
-        public void SetBool(string name, bool value) => bools[name] = value;
-        public bool GetBool(string name) => bools.TryGetValue(name, out var b) && b;
         public void Play(string stateName, int layer = -1, float normalizedTime = 0f) => states[Math.Max(layer, 0)] = stateName;
-        /// <summary>Stand-in: the last state played on a layer, or null.</summary>
-        public string GetCurrentState(int layer) => states.TryGetValue(Math.Max(layer, 0), out var s) ? s : null;
     }
 
     // ---- physics ----
-    public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
-    public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
-    [Flags] public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126 }
-    public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
+    public enum RigidbodyInterpolation { None }
+    public enum CollisionDetectionMode { Discrete }
+    [Flags] public enum RigidbodyConstraints { None = 0 }
 
     public class Rigidbody : Component
     {
@@ -157,14 +130,6 @@ namespace UnityEngine
         public CollisionDetectionMode collisionDetectionMode { get; set; }
         public RigidbodyConstraints constraints { get; set; }
         public Vector3 velocity { get; set; }
-        public Vector3 angularVelocity { get; set; }
-        public Vector3 position { get => transform.position; set => transform.position = value; }
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
-        {
-            float m = mass > 0 ? mass : 1f;
-            velocity += mode == ForceMode.Impulse ? force / m : mode == ForceMode.VelocityChange ? force
-                      : mode == ForceMode.Acceleration ? force * Time.fixedDeltaTime : force * (Time.fixedDeltaTime / m);
-        }
     }
 
     public class Collider : Component
@@ -177,7 +142,6 @@ namespace UnityEngine
         public bool isTrigger { get => m_IsTrigger; set => m_IsTrigger = value; }
         public PhysicMaterial material { get => m_Material; set => m_Material = value; }
         public PhysicMaterial sharedMaterial { get => m_Material; set => m_Material = value; }
-        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
         public virtual Vector3 ClosestPoint(Vector3 p) => transform.position;
         internal virtual float BoundRadius => 0f;
         internal virtual Vector3 BoundCenter => transform.position;
@@ -185,30 +149,13 @@ namespace UnityEngine
         internal float MaxScale { get { var s = transform.lossyScale; return Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z))); } }
     }
 
-    public class SphereCollider : Collider
-    {
-        [SerializeField] Vector3 m_Center;
-        [SerializeField] float m_Radius = 0.5f;
-        public Vector3 center { get => m_Center; set => m_Center = value; }
-        public float radius { get => m_Radius; set => m_Radius = value; }
-        internal override Vector3 BoundCenter => Center(m_Center);
-        internal override float BoundRadius => m_Radius * MaxScale;
-        public override Vector3 ClosestPoint(Vector3 p)
-        {
-            var c = Center(m_Center); var d = p - c; float r = BoundRadius;
-            return d.sqrMagnitude <= r * r ? p : c + d.normalized * r;
-        }
-    }
-
     public class CapsuleCollider : Collider
     {
         [SerializeField] Vector3 m_Center;
         [SerializeField] float m_Radius = 0.5f, m_Height = 2f;
         [SerializeField] int m_Direction = 1;
-        public Vector3 center { get => m_Center; set => m_Center = value; }
         public float radius { get => m_Radius; set => m_Radius = value; }
         public float height { get => m_Height; set => m_Height = value; }
-        public int direction { get => m_Direction; set => m_Direction = value; }
         internal override Vector3 BoundCenter => Center(m_Center);
         internal override float BoundRadius => Math.Max(m_Radius, m_Height / 2) * MaxScale;
         public override Vector3 ClosestPoint(Vector3 p)
@@ -243,11 +190,8 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Vector3 point { get; set; }
-        public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider { get; set; }
-        public Transform transform => collider ? collider.transform : null;
-        public Rigidbody rigidbody => collider ? collider.attachedRigidbody : null;
     }
 
     public static class Physics
@@ -303,9 +247,8 @@ namespace UnityEngine
                 t = hi;
             }
             if (t > max) return false;
-            var point = o + d * t; var outside = point - d * 0.01f;
-            var n = (outside - c.ClosestPoint(outside)).normalized;
-            hit = new RaycastHit { point = point, normal = n == Vector3.zero ? -d : n, distance = t, collider = c };
+            var point = o + d * t;
+            hit = new RaycastHit { point = point, distance = t, collider = c };
             return true;
         }
 
@@ -315,8 +258,6 @@ namespace UnityEngine
             hitInfo = hits.Length > 0 ? hits[0] : default;
             return hits.Length > 0;
         }
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = -1) =>
-            Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask);
 
         /// <summary>Every hit along the ray, nearest first.</summary>
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = -1)

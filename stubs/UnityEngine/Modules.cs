@@ -10,21 +10,17 @@ namespace UnityEngine.Networking
         /// <summary>True while this process acts as the server; callers may set it false to run a client's side.</summary>
         public static bool active { get; set; } = true;
         public static void Spawn(GameObject obj) => Debug.Log("NetworkServer.Spawn " + (obj ? obj.name : "null"));
-        public static void Destroy(GameObject obj) => Object.Destroy(obj);
     }
 
     public static class ClientScene
     {
-        internal static readonly HashSet<GameObject> prefabs = new HashSet<GameObject>();
-        public static void RegisterPrefab(GameObject prefab) => prefabs.Add(prefab);
+        public static void RegisterPrefab(GameObject prefab) { }
     }
 
     public class NetworkIdentity : Behaviour
     {
-        [SerializeField] bool m_LocalPlayerAuthority, m_ServerOnly;
+        [SerializeField] bool m_LocalPlayerAuthority;
         public bool localPlayerAuthority { get => m_LocalPlayerAuthority; set => m_LocalPlayerAuthority = value; }
-        public bool serverOnly { get => m_ServerOnly; set => m_ServerOnly = value; }
-        public uint netId => (uint)gameObject.GetInstanceID();
     }
 
     public class NetworkWriter
@@ -34,13 +30,10 @@ namespace UnityEngine.Networking
         public NetworkWriter() { w = new BinaryWriter(stream); }
         public void Write(GameObject value) => w.Write(value ? value.GetInstanceID() : 0);
         public void Write(int value) => w.Write(value);
-        public void Write(uint value) => w.Write(value);
         public void Write(float value) => w.Write(value);
         public void Write(bool value) => w.Write(value);
-        public void Write(string value) => w.Write(value ?? "");
         public void Write(Vector3 value) { w.Write(value.x); w.Write(value.y); w.Write(value.z); }
         public byte[] ToArray() => stream.ToArray();
-        public int Position => (int)stream.Position;
     }
 
     public class NetworkReader
@@ -50,10 +43,8 @@ namespace UnityEngine.Networking
         public NetworkReader(NetworkWriter writer) : this(writer.ToArray()) { }
         public GameObject ReadGameObject() => Object.registry.TryGetValue(r.ReadInt32(), out var o) ? o as GameObject : null;
         public int ReadInt32() => r.ReadInt32();
-        public uint ReadUInt32() => r.ReadUInt32();
         public float ReadSingle() => r.ReadSingle();
         public bool ReadBoolean() => r.ReadBoolean();
-        public string ReadString() => r.ReadString();
         public Vector3 ReadVector3() => new Vector3(r.ReadSingle(), r.ReadSingle(), r.ReadSingle());
     }
 }
@@ -65,9 +56,7 @@ namespace UnityEngine.UI
         static Material defaultMat;
         public static Material defaultGraphicMaterial => defaultMat ?? (defaultMat = new Material(Shader.Find("UI/Default")) { name = "Default UI Material" });
         [SerializeField] Material m_Material;
-        [SerializeField] Color m_Color = Color.white;
         public virtual Material material { get => m_Material ?? defaultGraphicMaterial; set => m_Material = value; }
-        public Color color { get => m_Color; set => m_Color = value; }
     }
 
     public class Image : Graphic
@@ -103,7 +92,7 @@ namespace UnityEngine.SceneManagement
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    public enum ShadowCastingMode { Off, On }
 }
 
 namespace UnityEngine.Events
@@ -115,8 +104,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) => listeners.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
-        public void RemoveAllListeners() => listeners.Clear();
         public void Invoke(T0 arg0) { foreach (var l in listeners.ToArray()) l(arg0); }
     }
 }

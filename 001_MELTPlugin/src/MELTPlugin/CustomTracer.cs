@@ -38,10 +38,16 @@ namespace MELTPlugin
 
         public void FixedUpdate()
         {
-            // Points are set again on the first physics tick because they may be assigned after
-            // Awake has run, and fading starts only after that.
+            // Points are set again on the first physics tick, from the spawning effect's data when
+            // there is one, because they are assigned after Awake has run; fading starts only after that.
             if(!resolved)
             {
+                EffectComponent effect = base.GetComponent<EffectComponent>();
+                if (effect && effect.effectData != null)
+                {
+                    startPoint = effect.effectData.start;
+                    endPoint = effect.effectData.origin;
+                }
                 if (target)
                 {
                     Vector3[] poses = new Vector3[2];
