@@ -65,11 +65,11 @@ public static class Host
             case "spawn":
                 var team = Enum.Parse<TeamIndex>(a[2], true);
                 var pos = new Vector3(F(a[3]), 0f, F(a[4]));
-                GameObject body = BodyCatalog.FindBodyPrefab(a[1]) ?? Resources.Load<GameObject>("Prefabs/CharacterBodies/" + a[1]);
-                if (body) CharacterMaster.StandInSpawn(body, team, pos, false);
+                GameObject masterPrefab = MasterCatalog.FindMasterPrefab(a[1]);
+                if (!masterPrefab) CharacterMaster.StandInSpawn(BodyCatalog.FindBodyPrefab(a[1]) ?? Resources.Load<GameObject>("Prefabs/CharacterBodies/" + a[1]), team, pos, false);
                 else
                 {
-                    var master = UnityEngine.Object.Instantiate(MasterCatalog.FindMasterPrefab(a[1])).GetComponent<CharacterMaster>();
+                    var master = UnityEngine.Object.Instantiate(masterPrefab).GetComponent<CharacterMaster>();
                     master.teamIndex = team;
                     master.SpawnBody(master.bodyPrefab, pos, Quaternion.identity);
                 }
