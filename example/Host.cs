@@ -43,6 +43,7 @@ public static class Host
             case "skill4": i.skill4.PushState(down); break;
             case "jump": i.jump.PushState(down); break;
             case "sprint": i.sprint.PushState(down); break;
+            case "interact": i.interact.PushState(down); break;
             default: throw new ArgumentException("no button " + button);
         }
     }
@@ -51,6 +52,11 @@ public static class Host
     {
         string[] a = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
         if (a.Length == 0) return true;
+        if (!player && new[] { "hold", "press", "give", "equip", "key", "move", "aim" }.Contains(a[0]))
+        {
+            Console.WriteLine("no player: `survivor <bodyName>` spawns one");
+            return true;
+        }
         switch (a[0])
         {
             case "survivor":
@@ -81,9 +87,10 @@ public static class Host
                 var held = a.Skip(1).Take(a[0] == "hold" ? a.Length - 2 : 1).ToList();
                 held.ForEach(b => Push(b, true));
                 if (a[0] == "hold") StandInEngine.Run(F(a[^1])); else StandInEngine.Tick();
-                held.ForEach(b => Push(b, false));
+                if (player) held.ForEach(b => Push(b, false));
                 break;
             case "give": player.inventory.GiveItem((ItemIndex)int.Parse(a[1])); break;
+            case "equip": player.inventory.SetEquipmentIndex(Enum.Parse<EquipmentIndex>(a[1])); break;
             case "key": Input.PressKey(Enum.Parse<KeyCode>(a[1])); StandInEngine.Tick(); break;
             case "move": player.inputBank.moveVector = new Vector3(F(a[1]), 0f, F(a[2])); break;
             case "aim": player.inputBank.aimDirection = new Vector3(F(a[1]), F(a[2]), F(a[3])); break;

@@ -41,6 +41,7 @@ namespace BepInEx.Configuration
     public abstract class ConfigEntryBase
     {
         public string Section, Key, Description;
+        internal string unreadText; // what the file holds for a value that couldn't be read; written back as it was until the entry is set
         internal abstract string Text { get; }
     }
 
@@ -48,7 +49,7 @@ namespace BepInEx.Configuration
     {
         readonly ConfigFile file; T value;
         internal ConfigEntry(ConfigFile file, string section, string key, T value, string description) { this.file = file; Section = section; Key = key; this.value = value; Description = description; }
-        public T Value { get => value; set { this.value = value; file.Save(); } }
+        public T Value { get => value; set { this.value = value; unreadText = null; file.Save(); } }
         internal override string Text => value is IFormattable f ? f.ToString(null, CultureInfo.InvariantCulture) : value is bool b ? (b ? "true" : "false") : value.ToString();
     }
 
@@ -78,9 +79,15 @@ namespace BepInEx.Configuration
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {
             T value = defaultValue;
+            string unread = null;
             if (read.TryGetValue((section, key), out string text))
-                value = typeof(T).IsEnum ? (T)Enum.Parse(typeof(T), text, true) : (T)Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture);
-            var entry = new ConfigEntry<T>(this, section, key, value, description);
+                try { value = typeof(T).IsEnum ? (T)Enum.Parse(typeof(T), text, true) : (T)Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture); }
+                catch (SystemException)
+                {
+                    unread = text;
+                    Debug.LogWarning($"Config value \"{text}\" of [{section}] {key} can't be read as {typeof(T).Name}; the default {defaultValue} is used");
+                }
+            var entry = new ConfigEntry<T>(this, section, key, value, description) { unreadText = unread };
             entries.Add(entry);
             Save();
             return entry;
@@ -92,7 +99,7 @@ namespace BepInEx.Configuration
             foreach (var group in entries.GroupBy(e => e.Section))
             {
                 sb.Append('[').Append(group.Key).Append("]\n\n");
-                foreach (var e in group) sb.Append("## ").Append(e.Description).Append('\n').Append(e.Key).Append(" = ").Append(e.Text).Append("\n\n");
+                foreach (var e in group) sb.Append("## ").Append(e.Description).Append('\n').Append(e.Key).Append(" = ").Append(e.unreadText ?? e.Text).Append("\n\n");
             }
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
             File.WriteAllText(path, sb.ToString());

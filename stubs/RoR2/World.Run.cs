@@ -108,7 +108,7 @@ namespace RoR2
             if (nextScene != null && current == this) { var next = nextScene; nextScene = null; LoadScene(next.cachedName); }
         }
 
-        // Stand-in entry (the host's `scene`): loads a scene; every scene after the run's first counts a cleared stage.
+        // Stand-in entry (the host's `scene`): loads a scene with the objects resources.json gives it; every scene after the run's first counts a cleared stage.
         public static Stage LoadScene(string sceneName)
         {
             if (instance)
@@ -119,6 +119,8 @@ namespace RoR2
             SceneManager.LoadScene(sceneName);
             var go = new GameObject("Stage: " + sceneName);
             current = go.AddComponent<Stage>();
+            var placed = Resources.Load<GameObject>("scenes").transform.Find(sceneName); // the scene's own named objects, if it has any
+            if (placed) Instantiate(placed.gameObject, Vector3.zero, Quaternion.identity, go.transform);
             go.AddComponent<SceneDirector>();
             Debug.Log("Scene loaded: " + sceneName + (Run.instance ? ", stages cleared " + Run.instance.stageClearCount : ""));
             return current;

@@ -194,9 +194,6 @@ public class WorldTests
         Game.Fresh();
         MELTSurvivor.readyToInvade = false;
         Chat.log.Clear();
-        new GameObject("HOLDER: Artifact Formula");
-        var tabletParent = new GameObject("ArtifactFormulaHolder").transform;
-        new GameObject("ArtifactFormulaHolderMesh").transform.SetParent(tabletParent, false);
         Stage.LoadScene("arena");
         StandInEngine.Tick();
         var interactible = GameObject.Find("MELTMissionInteractible(Clone)");
@@ -216,6 +213,7 @@ public class WorldTests
 
         StandInEngine.Run(0.1f);
         Assert.Equal("shipgraveyard", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        var tabletParent = GameObject.Find("ArtifactFormulaHolder").transform;
         Assert.Equal("CompleteTabletModel(Clone)", tabletParent.GetChild(0).name);
         Assert.Equal(1, tabletParent.childCount);
         Assert.Equal(new[] { "A part of the world is restored." }, Chat.log);
