@@ -25,6 +25,7 @@ public static class Host
         Directory.CreateDirectory(Paths.ConfigPath);
         plugins = Chainloader.LoadPlugins(Paths.PluginPath);
         ContentManager.LoadContent();
+        StandInEngine.EndFrame();
         Run.BeginRun();
         hud = new GameObject("HUD").AddComponent<CrosshairManager>();
         Console.WriteLine("plugins: " + string.Join(", ", Chainloader.PluginInfos.Keys) + "; survivors: " + string.Join(", ", SurvivorCatalog.allSurvivorDefs.Select(s => s.bodyPrefab ? s.bodyPrefab.name : "?")));

@@ -14,7 +14,7 @@ namespace UnityEngine
         internal static int NewId() => ++nextId;
         internal static readonly Dictionary<int, GameObject> registry = new Dictionary<int, GameObject>();
         internal int id = NewId();
-        internal bool destroyed, pendingDestroy;
+        internal bool destroyed;
         string objName = "";
 
         public virtual string name { get => objName; set => objName = value; }
@@ -279,6 +279,8 @@ namespace UnityEngine
         public static void Run(float seconds) { int n = (int)Math.Round(seconds / Time.fixedDeltaTime); for (int i = 0; i < n; i++) Engine.Tick(); }
         /// <summary>Destroys every live object, resets time, input and the random seed.</summary>
         public static void Reset() => Engine.Reset();
+        /// <summary>Ends a frame without a step (the host's loading frame): the destroys that are due take effect.</summary>
+        public static void EndFrame() => Engine.EndFrame();
         /// <summary>Clones a hierarchy as a prefab: no life cycle calls.</summary>
         public static GameObject ClonePrefab(GameObject original, string name) => (GameObject)Engine.Clone(original, null, true, name);
     }
@@ -350,6 +352,11 @@ namespace UnityEngine
                 }
             Time.time += Time.fixedDeltaTime;
             Time.frameCount++;
+            EndFrame();
+        }
+
+        internal static void EndFrame()
+        {
             var due = destroyQueue.Where(d => d.time <= Time.time + 1e-4f).ToList();
             foreach (var d in due) { destroyQueue.Remove(d); DestroyNow(d.obj); }
         }
@@ -357,7 +364,6 @@ namespace UnityEngine
         internal static void Destroy(Object obj, float delay)
         {
             if (!obj) return;
-            obj.pendingDestroy |= delay <= 0;
             destroyQueue.Add((obj, Time.time + delay));
         }
 
@@ -416,7 +422,7 @@ namespace UnityEngine
             }
             else { copy = (Object)RuntimeHelpers.GetUninitializedObject(original.GetType()); CopyAllFields(original, copy); copy.id = 0; }
             if (copy.id == 0) copy.id = Object.NewId();
-            copy.destroyed = copy.pendingDestroy = false;
+            copy.destroyed = false;
             copy.name = name ?? original.name + "(Clone)";
             if (copy is ScriptableObject) Call(copy, "Awake");
             return copy;
@@ -441,8 +447,8 @@ namespace UnityEngine
             map[src] = g; map[src.transform] = g.transform;
             CopyFields(src.transform, g.transform, map);
             if (parent != null) { g.transform.parentT = parent; parent.children.Add(g.transform); }
-            foreach (var c in src.components) if (!(c is Transform) && !c.destroyed && !c.pendingDestroy) map[c] = g.NewComponent(c.GetType());
-            foreach (var ct in src.transform.children) if (!ct.destroyed && !ct.gameObject.pendingDestroy) CloneNode(ct.gameObject, g.transform, map, asPrefab);
+            foreach (var c in src.components) if (!(c is Transform) && !c.destroyed) map[c] = g.NewComponent(c.GetType());
+            foreach (var ct in src.transform.children) if (!ct.destroyed) CloneNode(ct.gameObject, g.transform, map, asPrefab);
             return g;
         }
 

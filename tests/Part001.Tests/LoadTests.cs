@@ -27,6 +27,7 @@ public class LoadTests
         Assert.Equal("RoboCratePod", body.preferredPodPrefab.name);
         var crosshair = body.crosshairPrefab;
         Assert.Equal("MELTCrosshairDisplay", crosshair.name);
+        Assert.Equal(2, crosshair.transform.childCount);   // the two removed brackets are gone from the clone
         Assert.NotNull(crosshair.GetComponent<MELTGlobalTimeRotator>());
         var controller = crosshair.GetComponent<CrosshairController>();
         Assert.Equal(1f, controller.maxSpreadAngle);

@@ -198,6 +198,7 @@ public class SkillTests
         var t = Heavy(0f, 8f);
         for (int i = 0; i < 40 && Lost(t) == 0f; i++) Run(i == 0 ? "press skill3" : "wait 0.02");
         Assert.IsType<ToolbotDashImpact>(State(p, "Body"));
+        Assert.Equal(0f, Lost(p));   // the impact hits the struck target, not MEL-T
         int heat = Heat(p);
         Assert.InRange(heat, 1, 4);
         Run("wait 0.2");

@@ -25,6 +25,8 @@ public class LoadTests
         var body = prefab.GetComponent<CharacterBody>();
         Assert.Equal("MEL-T", LanguageAPI.GetString(body.baseNameToken));
         Assert.Equal("MELTCrosshairDisplay", body.crosshairPrefab.name);
+        Assert.Equal((2, 2), (body.crosshairPrefab.transform.childCount, MELTSurvivor.chargeCrosshair.transform.childCount));
+        Assert.Null(MELTSurvivor.chargeCrosshair.GetComponent<MELTGlobalTimeRotator>());
         Assert.Same(MELTSurvivor.characterDisplay, SurvivorCatalog.FindSurvivorDefFromBody(prefab).displayPrefab);
         var model = body.modelLocator.modelTransform;
         Assert.Equal(new[] { "Buzzsaw", "BuzzsawBig", "Dash" }, model.GetComponents<HitBoxGroup>().Select(g => g.groupName));

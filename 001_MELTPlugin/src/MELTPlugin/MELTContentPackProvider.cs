@@ -203,8 +203,9 @@ namespace MELTPlugin
                 var baseCopy = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("prefabs/crosshair/StandardCrosshair"));
 
                 // Child 3 of the standard crosshair is removed, and later child 2 as well;
-                // children 0 and 1 are kept as the spread sprites.
-                UnityEngine.Object.Destroy(baseCopy.transform.GetChild(3).gameObject);
+                // children 0 and 1 are kept as the spread sprites. Both go with DestroyImmediate,
+                // since the clone below is made in the same frame.
+                UnityEngine.Object.DestroyImmediate(baseCopy.transform.GetChild(3).gameObject);
                 RectTransform ringTransform = baseCopy.transform as RectTransform;
                 ringTransform.pivot = new Vector2(0.5f, 0.5f);
                 ringTransform.localScale = new Vector3(1.15f, 1.15f, 1.15f);
@@ -268,7 +269,7 @@ namespace MELTPlugin
 
                 //destroy the stock that we don't want
 
-                UnityEngine.Object.Destroy(baseCopy.transform.GetChild(2).gameObject);
+                UnityEngine.Object.DestroyImmediate(baseCopy.transform.GetChild(2).gameObject);
 
                 // Cloned with registerNetwork false because the crosshair is a local UI prefab;
                 // the working instance is destroyed after cloning.

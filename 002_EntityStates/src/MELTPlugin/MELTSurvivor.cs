@@ -646,8 +646,9 @@ namespace MELTPlugin
                 GameObject baseCrosshair = GameObject.Instantiate(Resources.Load<GameObject>("prefabs/crosshair/StandardCrosshair"));
 
                 // Child indices depend on the layout of the vanilla prefab. Child 3 is removed
-                // here, and child 2 is removed later after children 0 and 1 are set up.
-                GameObject.Destroy(baseCrosshair.transform.GetChild(3).gameObject);
+                // here, and child 2 is removed later after children 0 and 1 are set up, both with
+                // DestroyImmediate, since the clones below are made in the same frame.
+                GameObject.DestroyImmediate(baseCrosshair.transform.GetChild(3).gameObject);
 
                 RectTransform reticle = baseCrosshair.transform as RectTransform;
                 reticle.pivot = new Vector2(0.5f, 0.5f);
@@ -704,7 +705,7 @@ namespace MELTPlugin
 
                 crosshairController.spriteSpreadPositions = spriteArray;
 
-                GameObject.Destroy(baseCrosshair.transform.GetChild(2).gameObject);
+                GameObject.DestroyImmediate(baseCrosshair.transform.GetChild(2).gameObject);
 
                 laserCrosshair = PrefabAPI.InstantiateClone(baseCrosshair, "MELTCrosshairDisplay", false);
                 GameObject.Destroy(baseCrosshair);
@@ -716,7 +717,7 @@ namespace MELTPlugin
                 {
                     //Charge crosshair
                     GameObject chargeBaseCrosshair = GameObject.Instantiate(laserCrosshair);
-                    GameObject.Destroy(chargeBaseCrosshair.GetComponent<MELTGlobalTimeRotator>());
+                    GameObject.DestroyImmediate(chargeBaseCrosshair.GetComponent<MELTGlobalTimeRotator>());
                     chargeBaseCrosshair.AddComponent<MELTChargeRotator>();
 
                     RectTransform chargeReticle = chargeBaseCrosshair.transform as RectTransform;
