@@ -59,6 +59,10 @@ public class SkillTests
         Assert.True(cl.FindChild("RedTrail").GetComponent<TrailRenderer>().emitting);
         Assert.False(cl.FindChild("BlueTrail").GetComponent<TrailRenderer>().emitting);
         Assert.Equal(1, p.inventory.activeEquipmentSlot);
+
+        p.GetComponent<MELTComponent>().lightColor = PairedSkillDef.ControlLightColor.Blue;   // a retool that keeps the colour still ends
+        Run("wait 0.5", "press skill4", "wait 0.02");
+        Assert.IsType<Idle>(State(p, "Weapon"));
     }
 
     // A6: held welder hits what stands in the Buzzsaw box with freezing hits of 3.5 x damage / 4.5 and heats up.
@@ -209,6 +213,9 @@ public class SkillTests
         SetHeat(p, 75);
         for (int i = 0; i < 40 && Lost(t) == 0f; i++) Run(i == 0 ? "press skill3" : "wait 0.02");
         Assert.Equal(6.5f, p.characterMotor.velocity.z, 2);
+        float first = Lost(t);
+        for (int i = 0; i < 20 && Lost(t) < first + 1f; i++) Run("wait 0.02");
+        Assert.Equal(6.5f, p.characterMotor.velocity.z, 2);   // the repeat hit pushes once, not again for the earlier hit
         Run("wait 0.5");
         Assert.IsType<MelTDashOverclock>(State(p, "Body"));
         Assert.True(p.transform.position.z > 9f);

@@ -175,7 +175,7 @@ public class SkillTests
         Assert.Equal((9f, 16f), (Burn(70), Burn(71)));
     }
 
-    // B12: the Maximum overdrive dash: armour while dashing, 30 heat over its 3 s.
+    // B12: the Maximum overdrive dash: armour while dashing, 30 heat over its 3 s; in overdrive it shoves heavy targets.
     [Fact]
     public void OverdriveDashArmoursAndGainsThirtyHeat()
     {
@@ -187,6 +187,14 @@ public class SkillTests
         Assert.Equal(30, Count(P, Heat));
         Assert.False(P.HasBuff(BuffCatalog.armorBoost));
         Assert.True(P.transform.position.z > 60f);
+
+        var t = Fresh(targetZ: 8f);                          // overdrive: a heavy target is shoved, and only when it is hit
+        var u = Game.Spawn("MELTBody", TeamIndex.Monster, 0f, 30f);
+        SetHeat(75);
+        Do("press skill3");
+        for (int i = 0; i < 100 && u.characterMotor.velocity.z == 0f; i++) Do("wait 0.02");
+        Assert.True(t.transform.position.z > 8f);
+        Assert.Equal(0f, t.characterMotor.velocity.z);
     }
 
     // B13: the Vent dash pulls enemies within 10 each tick (-80 x attack speed below overdrive) and vents 30 heat.

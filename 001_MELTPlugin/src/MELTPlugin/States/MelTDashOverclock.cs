@@ -354,6 +354,8 @@ namespace MELTPlugin.States
                         // The force vector is replaced with the unit direction every frame and
                         // also scales the overdrive self-push below.
                         this.attack.forceVector = this.idealDirection;
+                        // Holds only this fire's hits, so an earlier victim is not pushed again.
+                        this.victimsStruck.Clear();
                         if (this.attack.Fire(this.victimsStruck))
                         {
                             Util.PlaySound(ToolbotDash.impactSoundString, base.gameObject);

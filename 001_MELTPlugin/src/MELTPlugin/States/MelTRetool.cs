@@ -102,8 +102,8 @@ namespace MELTPlugin.States
 
             Util.PlaySound("Play_MULT_R_toSnipe", base.gameObject);
 
-            // Trails, equips and the return to the main state happen only when the colour changes;
-            // if it stays the same, this state stays active.
+            // Trails and equips change only when the colour changes; the state returns to main
+            // either way.
             if (controlLightColor != lightColor)
             {
                 ChildLocator cl = base.GetComponent<MELTComponent>().childLocator;
@@ -138,9 +138,8 @@ namespace MELTPlugin.States
                 
                 base.GetComponent<MELTComponent>().lightColor = controlLightColor;
                 base.GetComponent<MELTComponent>().SwitchEquips();
-
-                outer.SetNextStateToMain();
             }
+            outer.SetNextStateToMain();
         }
 
         public override InterruptPriority GetMinimumInterruptPriority()

@@ -305,6 +305,8 @@ namespace EntityStates.MelTStates
                     // Damage is recomputed each tick so speed changes during the dash affect hits.
                     this.attack.damage = damageStat * (4f * GetDamageBoostFromSpeed());
                     this.attack.forceVector = this.idealDirection;
+                    // Holds only this fire's hits, so an earlier victim is not shoved again.
+                    this.victimsStruck.Clear();
                     if (this.attack.Fire(this.victimsStruck))
                     {
                         base.PlayAnimation("Impact", "LightImpact");
