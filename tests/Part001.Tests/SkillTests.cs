@@ -111,7 +111,7 @@ public class SkillTests
         Assert.InRange(Heat(p), 14, 16);
     }
 
-    // The second ray adds 10 s frost only above 70 heat.
+    // The second ray adds 10 s frost only above 70 heat, also when a client fires.
     [Fact]
     public void LaserFrostOnlyAboveSeventy()
     {
@@ -124,6 +124,13 @@ public class SkillTests
         Run("press skill1");
         Assert.Equal(1, t.GetBuffCount(MELTContentPackProvider.buffDefFrost));
         Assert.Equal(10f, t.GetTimedBuffTimers(MELTContentPackProvider.buffDefFrost.buffIndex).First(), 1);
+
+        Run("wait 0.5");
+        SetHeat(p, 71);
+        UnityEngine.Networking.NetworkServer.active = false;   // a client's laser: its frost reaches the server
+        try { Run("press skill1"); }
+        finally { UnityEngine.Networking.NetworkServer.active = true; }
+        Assert.Equal(2, t.GetBuffCount(MELTContentPackProvider.buffDefFrost));
     }
 
     // A8: the Burn canister flies to the aim point on release, blasts the target and adds 10 heat.

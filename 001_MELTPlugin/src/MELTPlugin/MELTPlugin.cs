@@ -5,6 +5,7 @@ using RoR2;
 using RoR2.Skills;
 using RoR2.Projectile;
 using R2API;
+using R2API.Networking;
 using BepInEx;
 using EntityStates.Toolbot;
 using EntityStates;
@@ -18,12 +19,13 @@ namespace MELTPlugin
 {
     [BepInPlugin("SyneRel.MELTPlugin", "MELTPlugin", "1.1.0")]
 
-    [R2APISubmoduleDependency(new string[]{"LanguageAPI" })]
+    [R2APISubmoduleDependency(new string[]{"LanguageAPI", "NetworkingAPI" })]
     public class MELTPlugin : BaseUnityPlugin
     {
         private void Awake()
         {
             MELTContentPackProvider.Init();
+            NetworkingAPI.RegisterMessageType<FrostNetworkMessage>();
 
             string description = "MEL-T is a survivor based around using retool to manage its heat level." + "<color=#CCD3E0>" + Environment.NewLine + Environment.NewLine;
             description += "< ! > Higher heat levels give higher attack and movement speed. Try to keep your heat up, while not going to high." + Environment.NewLine + Environment.NewLine;

@@ -1,4 +1,5 @@
 using EntityStates;
+using R2API.Networking;
 using R2API.Networking.Interfaces;
 using RoR2;
 using UnityEngine;
@@ -103,8 +104,8 @@ namespace MELTPlugin.States
         }
         /// <summary>
         /// Hit callback for the second ray. It applies the frost buff for 10 s to anything with a
-        /// body, on the server only. Returning true leaves the rest of the hit processing to the
-        /// callbacks chained after it.
+        /// body; a client asks the server to apply it. Returning true leaves the rest of the hit
+        /// processing to the callbacks chained after it.
         /// </summary>
         public bool LaserHitDeligate(ref BulletAttack.BulletHit hit)
         {
@@ -115,6 +116,10 @@ namespace MELTPlugin.States
                 {
                     hit.entityObject.GetComponent<HealthComponent>().body.AddTimedBuff(MELTContentPackProvider.buffDefFrost, 10);
 
+                }
+                else
+                {
+                    new FrostNetworkMessage { target = hit.entityObject, duration = 10 }.Send(NetworkDestination.Server);
                 }
                 
             }
