@@ -21,6 +21,8 @@ public class HeatTests
         Add(body, MELTSurvivor.frostBuffIndex, 10);
         Assert.Equal(attack - 0.8f, body.attackSpeed, 4);
         Assert.Equal(move - 0.8f, body.moveSpeed, 4);
+        Add(body, MELTSurvivor.frostBuffIndex, 5);          // 15 frost: attack speed 1 stops at 0
+        Assert.Equal((0f, move - 1.2f), (body.attackSpeed, body.moveSpeed));
 
         Add(body, MELTSurvivor.heatBuffIndex, 10);          // heat wins over frost
         Assert.Equal(attack + 0.15f, body.attackSpeed, 4);

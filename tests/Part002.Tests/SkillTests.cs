@@ -261,7 +261,7 @@ public class SkillTests
         float charge = Hit(t).force.magnitude / 4000f;
         Assert.InRange(charge, 0.15f, 0.1594f);
         Assert.Equal(25f * P.damage * charge, Hit(t).damage, 2);
-        Assert.Equal((86, 2), (Count(P, Heat), Count(t, Frost)));   // heat goes first; 86 is still overdrive: 15 x charge frost
+        Assert.Equal((86, 2), (Count(P, Heat), Count(t, Frost)));   // overdrive at 90 before the vent: 15 x charge frost
 
         SetHeat(0);
         var h = t.healthComponent;                           // the full beam kills the target

@@ -7,11 +7,15 @@ namespace MELTPlugin
     {
         /// <summary>
         /// Copies the renderer layout from the root object's CharacterModel so skins follow the
-        /// model's own renderers; rootObject must have a CharacterModel.
+        /// model's own renderers; rootObject must have a CharacterModel. An asset made before its
+        /// rootObject is set is left as it is.
         /// </summary>
         public void Awake()
         {
-            rendererInfos = rootObject.GetComponent<RoR2.CharacterModel>().baseRendererInfos;
+            if (rootObject)
+            {
+                rendererInfos = rootObject.GetComponent<RoR2.CharacterModel>().baseRendererInfos;
+            }
         }
     }
 }

@@ -54,6 +54,7 @@ namespace MELTComponents {
             if (started) {
                 teleportTimer -= Time.fixedDeltaTime;
                 if (teleportTimer <= 0) {
+                    started = false;
                     End();
                 }
             }

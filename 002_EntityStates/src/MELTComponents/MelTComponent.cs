@@ -330,6 +330,11 @@ namespace MELTComponents
                     childLocator.FindChild("BlueTrail").gameObject.GetComponent<ParticleSystem>().Play(true);
                     childLocator.FindChild("RedTrail").gameObject.GetComponent<ParticleSystem>().Stop(true, ParticleSystemStopBehavior.StopEmitting);
 
+                    // The crosshair instance of an earlier switch goes; the body's own prefab stays.
+                    if (characterBody.crosshairPrefab != MELTPlugin.MELTSurvivor.laserCrosshair)
+                    {
+                        UnityEngine.Object.Destroy(characterBody.crosshairPrefab);
+                    }
                     if (characterBody.skillLocator.primary.skillDef == meltPrimary || characterBody.skillLocator.primary.skillDef == laserPrimary)
                     {
                         characterBody.skillLocator.primary.SetSkillOverride(characterBody.skillLocator.primary, laserPrimary, GenericSkill.SkillOverridePriority.Replacement);

@@ -337,10 +337,10 @@ namespace MELTPlugin
                 {
                     self.SetFieldValue("outOfDangerStopwatch", 2f);
                 }
-                // Frost is checked on every body, not just this character. At 16 or more stacks
-                // the body is frozen and all frost stacks are cleared, so frost builds up again
-                // from zero.
-                if (self.GetBuffCount(frostBuffIndex) > 15)
+                // Frost is checked on every body, not just this character, on the server. At 16
+                // or more stacks the body is frozen and all frost stacks are cleared, so frost
+                // builds up again from zero.
+                if (NetworkServer.active && self.GetBuffCount(frostBuffIndex) > 15)
                 {
                         
                     // A zero-damage hit is used only to carry the freeze. NonLethal keeps it from
@@ -378,10 +378,10 @@ namespace MELTPlugin
                 }
                 else if (self.HasBuff(frostBuffIndex))
                 {
-                    // Each frost stack subtracts a flat 0.08. With 15 stacks that is 1.2, which
-                    // can take a base attack speed of 1 below zero; no clamp is applied here.
-                    self.SetPropertyValue<float>("attackSpeed", self.attackSpeed - (self.GetBuffCount(frostBuffIndex) * 0.08f));
-                    self.SetPropertyValue<float>("moveSpeed", self.moveSpeed - (self.GetBuffCount(frostBuffIndex) * 0.08f));
+                    // Each frost stack subtracts a flat 0.08. With 15 stacks that is 1.2, so a base
+                    // attack speed of 1 would go below zero; both stop at zero.
+                    self.SetPropertyValue<float>("attackSpeed", Mathf.Max(0f, self.attackSpeed - (self.GetBuffCount(frostBuffIndex) * 0.08f)));
+                    self.SetPropertyValue<float>("moveSpeed", Mathf.Max(0f, self.moveSpeed - (self.GetBuffCount(frostBuffIndex) * 0.08f)));
                 }
             };
             // For this character, sprinting is hidden from the crosshair update so the custom
@@ -487,9 +487,9 @@ namespace MELTPlugin
                         melt.GetComponent<Inventory>().SetActiveEquipmentSlot(0);
                         melt.GetComponent<Inventory>().SetEquipmentIndex(EquipmentIndex.FireBallDash);
 
-                        // This driver is added to the shared doppelganger prefab, not to the
-                        // spawned instance, so each invasion adds one more driver to the prefab.
-                        MELTAISkillDriver retool = doppelganger.AddComponent<MELTAISkillDriver>();
+                        // This driver is added to the spawned invader only, not to the shared
+                        // doppelganger prefab.
+                        MELTAISkillDriver retool = melt.AddComponent<MELTAISkillDriver>();
                         retool.customName = "MELTEquipment";
                         retool.skillSlot = SkillSlot.None;
                         retool.requiredSkill = null;
@@ -1655,13 +1655,13 @@ namespace MELTPlugin
             GameObject.Destroy(laserTracer2);
             Debug.Log("MELTPlugin - Created LaserTracerBig prefab:" + laserTracerMainBig.ToString());
 
-            // This loads the same asset as the big tracer. Components are added again to that same
-            // asset, so the huge tracer's clone carries two of each added component.
+            // This loads the same asset as the big tracer, which already holds the components
+            // added above, so they are taken, not added again.
             GameObject laserTracerHuge = Assets.MainAssetBundle.LoadAsset<GameObject>("LaserOverdriveLineRenderer");
-            laserTracerHuge.AddComponent<DestroyOnTimer>().duration = 1f;
-            laserTracerHuge.AddComponent<NetworkIdentity>();
-            laserTracerHuge.AddComponent<VFXAttributes>().vfxPriority = VFXAttributes.VFXPriority.Always;
-            CustomTracer customTracerHuge = laserTracerHuge.AddComponent<CustomTracer>();
+            laserTracerHuge.GetComponent<DestroyOnTimer>().duration = 1f;
+            if (!laserTracerHuge.GetComponent<NetworkIdentity>()) laserTracerHuge.AddComponent<NetworkIdentity>();
+            laserTracerHuge.GetComponent<VFXAttributes>().vfxPriority = VFXAttributes.VFXPriority.Always;
+            CustomTracer customTracerHuge = laserTracerHuge.GetComponent<CustomTracer>();
             LineRenderer lineRendererHuge = laserTracerHuge.GetComponent<LineRenderer>();
             lineRendererHuge.startWidth = 1.2f;
             lineRendererHuge.endWidth = 1.2f;

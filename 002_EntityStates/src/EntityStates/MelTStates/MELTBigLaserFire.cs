@@ -32,6 +32,8 @@ namespace EntityStates.MelTStates
             base.gameObject.GetComponent<MELTComponents.MelTComponent>().chargeFrac = 0f;
             PlayAnimation("Gesture, Additive", "FireBombExit");
             base.AddRecoil(-1.25f * recoilAmplitude * chargeFrac, -1.5f * recoilAmplitude * chargeFrac, -0.25f * recoilAmplitude * chargeFrac, 0.25f * recoilAmplitude * chargeFrac);
+            // Overdrive is read before the heat is vented, as a client reads it.
+            bool overdrive = base.characterBody.GetBuffCount(MELTPlugin.MELTSurvivor.heatBuffIndex) > MELTPlugin.MELTSurvivor.overdriveHeat.Value;
             if (base.isAuthority)
             {
                 if (NetworkServer.active)
@@ -101,7 +103,7 @@ namespace EntityStates.MelTStates
                 bulletAttack.damage *= 1.2f;
             }
             // Above overdrive the hit callback applies more frost stacks per target.
-            if (base.characterBody.GetBuffCount(MELTPlugin.MELTSurvivor.heatBuffIndex) > MELTPlugin.MELTSurvivor.overdriveHeat.Value)
+            if (overdrive)
             {
                
                 bulletAttack.hitCallback = new BulletAttack.HitCallback(OverdriveLaserHitDeligate) + bulletAttack.hitCallback;
@@ -156,7 +158,7 @@ namespace EntityStates.MelTStates
                                 startPos = startPos1,
                                 endPos = endPos1,
                                 fromServer = false,
-                                big = false
+                                big = true
                             }.Send(NetworkDestination.Server);
                         }
                     }
