@@ -78,7 +78,7 @@ public class MELTComponent : MonoBehaviour
         // Re-read after any removal above so spread bloom matches the current count; 50 stacks
         // gives a bloom of 0.5.
         stacks = characterBody.GetBuffCount(MELTPlugin.MELTContentPackProvider.buffDefHeat);
-        characterBody.SetSpreadBloom((float)stacks / 100f, false);
+        characterBody.SetSpreadBloom(stacks / 100f, false);
     }
 
     /// <summary>

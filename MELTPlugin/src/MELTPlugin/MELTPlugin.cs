@@ -97,8 +97,8 @@ namespace MELTPlugin
             else if(stacks > 0)
             {
                 // Flat additions per stack; 70 stacks add 1.05 attack speed and 0.525 move speed.
-                self.attackSpeed += (float)stacks * 0.015f;
-                self.moveSpeed += (float)stacks * 0.0075f;
+                self.attackSpeed += stacks * 0.015f;
+                self.moveSpeed += stacks * 0.0075f;
             }
         }
     }

@@ -231,7 +231,7 @@ namespace MELTComponents
             }
             // Spread bloom follows the heat fraction minus 0.3; with a max of 100, 80 stacks give
             // 0.5 and anything below 30 stacks goes negative.
-            characterBody.SetSpreadBloom(((float)characterBody.GetBuffCount(MELTPlugin.MELTSurvivor.heatBuffIndex)) / ((float)MELTPlugin.MELTSurvivor.maxHeat.Value) - 0.3f, false);
+            characterBody.SetSpreadBloom((float)characterBody.GetBuffCount(MELTPlugin.MELTSurvivor.heatBuffIndex) / MELTPlugin.MELTSurvivor.maxHeat.Value - 0.3f, false);
         }
 
         /// <summary>

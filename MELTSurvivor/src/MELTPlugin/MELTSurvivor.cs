@@ -743,9 +743,7 @@ namespace MELTPlugin
             LanguageAPI.Add("MELT_TEST_SKIN_NAME", "TEST SUBJECT");
             LanguageAPI.Add("MELT_ARMORED_SKIN_NAME", "INDUSTRIAL EVA");
 
-            GameObject characterModelObject = characterPrefab;
-
-            GameObject model = characterModelObject.GetComponentInChildren<ModelLocator>().modelTransform.gameObject;
+            GameObject model = characterPrefab.GetComponentInChildren<ModelLocator>().modelTransform.gameObject;
 
             CharacterModel characterModel = model.GetComponent<CharacterModel>();          
             

@@ -55,7 +55,7 @@ namespace MELTPlugin.States
             this.duration = this.baseDuration;
             Transform vacuumBody = base.gameObject.GetComponent<MELTComponent>().childLocator.FindChild("VacuumParticle");
            
-            if ((bool)vacuumBody)
+            if (vacuumBody)
             {
 
                 if (vacuumBody.gameObject.activeSelf == false)
@@ -66,7 +66,7 @@ namespace MELTPlugin.States
             }
             if (base.isAuthority)
             {
-                if ((bool)base.inputBank)
+                if (base.inputBank)
                 {
                     this.idealDirection = base.inputBank.aimDirection;
                     // The vertical component is flattened so the dash stays horizontal.
@@ -74,18 +74,18 @@ namespace MELTPlugin.States
                 }
                 this.UpdateDirection();
             }
-            if ((bool)base.modelLocator)
+            if (base.modelLocator)
             {
                 base.modelLocator.normalizeToFloor = true;
             }
-            if ((bool)this.startEffectPrefab && (bool)base.characterBody)
+            if (this.startEffectPrefab && base.characterBody)
             {
                 EffectManager.SpawnEffect(this.startEffectPrefab, new EffectData()
                 {
                     origin = base.characterBody.corePosition
                 }, false);
             }
-            if ((bool)base.characterDirection)
+            if (base.characterDirection)
             {
                 base.characterDirection.forward = this.idealDirection;
             }
@@ -106,7 +106,7 @@ namespace MELTPlugin.States
             }
             HitBoxGroup hitBoxGroup = null;
             Transform modelTransform = base.GetModelTransform();
-            if ((bool)modelTransform)
+            if (modelTransform)
             {
                 hitBoxGroup = Array.Find<HitBoxGroup>(modelTransform.GetComponents<HitBoxGroup>(), (HitBoxGroup element) => element.groupName == "Dash");
             }
@@ -130,12 +130,12 @@ namespace MELTPlugin.States
         {
             Transform vacuumBody = base.gameObject.GetComponent<MELTComponent>().childLocator.FindChild("VacuumParticle");
 
-            if ((bool)vacuumBody)
+            if (vacuumBody)
             {
                 vacuumBody.gameObject.GetComponent<ParticleSystem>().Stop(true, ParticleSystemStopBehavior.StopEmitting);
             }
 
-            if ((bool)base.characterBody)
+            if (base.characterBody)
             {
                 if (!this.outer.destroying && this.endEffectPrefab)
                 {
@@ -153,12 +153,12 @@ namespace MELTPlugin.States
                     base.characterBody.RemoveBuff(BuffCatalog.FindBuffIndex("ArmorBoost"));
                 }
             }
-            if ((bool)this.characterMotor && !this.characterMotor.disableAirControlUntilCollision)
+            if (this.characterMotor && !this.characterMotor.disableAirControlUntilCollision)
             {
                 // Carries dash speed into normal movement on exit, unless air control is locked.
                 this.characterMotor.velocity += this.GetIdealVelocity();
             }
-            if ((bool)base.modelLocator)
+            if (base.modelLocator)
             {
                 base.modelLocator.normalizeToFloor = false;
             }
@@ -194,7 +194,7 @@ namespace MELTPlugin.States
         }
         private void UpdateDirection()
         {
-            if ((bool)base.inputBank)
+            if (base.inputBank)
             {
                 Vector2 vector = Util.Vector3XZToVector2XY(base.inputBank.moveVector);
                 if (vector != Vector2.zero)
@@ -279,13 +279,13 @@ namespace MELTPlugin.States
             }
             if (base.isAuthority)
             {
-                if ((bool)base.characterBody)
+                if (base.characterBody)
                 {
                    
                     base.characterBody.isSprinting = true;
                 }
                 // The special skill can still be used mid-dash.
-                if ((bool)base.skillLocator.special && base.inputBank.skill4.down)
+                if (base.skillLocator.special && base.inputBank.skill4.down)
                 {
                     base.skillLocator.special.ExecuteIfReady();
                 }
@@ -296,10 +296,10 @@ namespace MELTPlugin.States
                 this.UpdateDirection();
                 if (!inHitPause)
                 {
-                    if ((bool)base.characterDirection)
+                    if (base.characterDirection)
                     {
                         base.characterDirection.moveVector = this.idealDirection;
-                        if ((bool)this.characterMotor && !this.characterMotor.disableAirControlUntilCollision)
+                        if (this.characterMotor && !this.characterMotor.disableAirControlUntilCollision)
                         {
                             this.characterMotor.rootMotion += this.GetIdealVelocity() * Time.fixedDeltaTime;
                         }
@@ -317,26 +317,26 @@ namespace MELTPlugin.States
                         for (int i = 0; i < this.victimsStruck.Count; i++)
                         {
                             float num = 0.0f;
-                            if ((bool)this.victimsStruck[i].healthComponent)
+                            if (this.victimsStruck[i].healthComponent)
                             {
                                 HealthComponent healthComponent = this.victimsStruck[i].healthComponent;
                                 CharacterMotor component = healthComponent.GetComponent<CharacterMotor>();
 
-                                if ((bool)component)
+                                if (component)
                                 {
-                                    num = (float)component.mass;
+                                    num = component.mass;
                                 }
                                 else
                                 {
                                     Rigidbody component2 = healthComponent.GetComponent<Rigidbody>();
-                                    if ((bool)component2)
+                                    if (component2)
                                     {
                                         num = component2.mass;
                                     }
                                 }
                                 // Targets at or above the knockback mass threshold end the dash in
                                 // an impact state.
-                                if ((double)num >= (double)ToolbotDash.massThresholdForKnockback)
+                                if (num >= ToolbotDash.massThresholdForKnockback)
                                 {
                                    
                                     this.interupted=true;
@@ -359,7 +359,7 @@ namespace MELTPlugin.States
                     // During hit pause the character is held still until the timer runs out.
                     base.characterMotor.velocity = Vector3.zero;
                     this.hitPauseTimer -= Time.fixedDeltaTime;
-                    if ((double)this.hitPauseTimer < 0.0)
+                    if (this.hitPauseTimer < 0f)
                     {
                         this.inHitPause = false;
                     }

@@ -199,7 +199,6 @@ namespace MELTPlugin.States
                     this.hitOverlapLastTick = this.attack.Fire(null);
                     if (this.hitOverlapLastTick)
                     {
-                        Vector3 rhs = (this.attack.lastFireAverageHitPosition - base.GetAimRay().origin).normalized;
                         Util.PlaySound(FireBuzzsaw.impactSoundString, base.gameObject);
                     }
                     this.fireAge -= 1f / this.fireFrequency;

@@ -64,8 +64,6 @@ namespace EntityStates.MelTStates
             Ray aimRay = base.GetAimRay();
 
             float maxDistance = 1000f;
-            Vector3 targetPoint1 = aimRay.origin + (aimRay.direction * maxDistance);
-
             // Re-reads the aim ray; the world raycast sets both the beam end point and the tracer
             // end point.
             aimRay = base.GetAimRay();

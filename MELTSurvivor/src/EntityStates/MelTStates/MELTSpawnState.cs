@@ -36,8 +36,7 @@ namespace EntityStates.MelTStates
             {
                 base.PlayAnimation("Full Override Layer", "Entrance");
 
-                bool num = NetworkServer.active;
-                if (num)
+                if (NetworkServer.active)
                     base.characterBody.AddTimedBuff((BuffIndex)3, preEntryDuration+duration);
 
                 base.GetModelChildLocator().FindChild("Shielding").gameObject.SetActive(false);
@@ -48,9 +47,8 @@ namespace EntityStates.MelTStates
         public override void OnExit()
         {
             base.OnExit();
-            bool num = NetworkServer.active;
 
-            if (num)
+            if (NetworkServer.active)
                 base.characterBody.RemoveBuff((BuffIndex)3);
         }
 

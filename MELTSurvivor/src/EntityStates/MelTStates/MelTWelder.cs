@@ -64,11 +64,11 @@ namespace EntityStates.MelTStates
             attack.damage = damageCoefficient * this.damageStat / baseFireFrequency;
             attack.damageType = DamageType.Freeze2s;
             attack.procCoefficient = 0.8f;
-            if ((bool)(UnityEngine.Object)FireBuzzsaw.impactEffectPrefab)
+            if (FireBuzzsaw.impactEffectPrefab)
             {
                 this.attack.hitEffectPrefab = FireBuzzsaw.impactEffectPrefab;
             }
-            if ((bool)(UnityEngine.Object)modelTransform)
+            if (modelTransform)
             {
                 // If no group is named "Buzzsaw", hitBoxGroup is left null.
                 this.attack.hitBoxGroup = Array.Find(modelTransform.GetComponents<HitBoxGroup>(), (HitBoxGroup element) => element.groupName == "Buzzsaw");
@@ -144,7 +144,7 @@ namespace EntityStates.MelTStates
                 #endregion
                 #region collider
                 Transform modelTransform = base.GetModelTransform();
-                if ((bool)(UnityEngine.Object)modelTransform)
+                if (modelTransform)
                 {
                     this.attack.hitBoxGroup = Array.Find(modelTransform.GetComponents<HitBoxGroup>(), (HitBoxGroup element) => element.groupName == "Buzzsaw");
                 }
@@ -170,7 +170,7 @@ namespace EntityStates.MelTStates
                 #endregion
                 #region collider
                 Transform modelTransform = base.GetModelTransform();
-                if ((bool)(UnityEngine.Object)modelTransform)
+                if (modelTransform)
                 {
                     // At or above overdrive heat the larger "BuzzsawBig" hitbox is used, so the
                     // weld reaches more targets.
@@ -195,7 +195,6 @@ namespace EntityStates.MelTStates
                     this.hitOverlapLastTick = this.attack.Fire(null);
                     if (this.hitOverlapLastTick)
                     {
-                        Vector3 forward = (this.attack.lastFireAverageHitPosition - base.GetAimRay().origin).normalized;
                         Util.PlaySound(FireBuzzsaw.impactSoundString, gameObject);
                     }
                     this.fireAge -= 1f / this.fireFrequency;
@@ -346,7 +345,7 @@ namespace EntityStates.MelTStates
         public void FireLaser(Transform modelTransform)
         {
             PlayAnimation("Gesture, Additive", "FireWelderLoop");
-            if ((bool)laserParticlesPrefab)
+            if (laserParticlesPrefab)
             {
                 modifiedAimRay = GetAimRay();
                 var maxDistanceT = 1000.0f;
@@ -421,16 +420,16 @@ namespace EntityStates.MelTStates
                     ba.Fire();
                     base.characterBody.RecalculateStats();
                 }
-                if ((bool)laserTracerPrefab)
+                if (laserTracerPrefab)
                 {
                     ModelLocator modelLocator = base.gameObject.GetComponent<ModelLocator>();
-                    if ((bool)modelLocator && (bool)modelLocator.modelTransform)
+                    if (modelLocator && modelLocator.modelTransform)
                     {
-                        global::ChildLocator component = modelLocator.modelTransform.GetComponent<global::ChildLocator>();
-                        if ((bool)component)
+                        ChildLocator component = modelLocator.modelTransform.GetComponent<ChildLocator>();
+                        if (component)
                         {
                             Transform transform = component.FindChild("LaserMuzzle");
-                            if ((bool)transform)
+                            if (transform)
                             {
                                 
                                 Vector3 startPos;
@@ -438,7 +437,7 @@ namespace EntityStates.MelTStates
 
                                 // If the raycast hit nothing, the tracer ends at the full
                                 // 1000-unit range along the ray.
-                                if ((UnityEngine.Object)hit.collider != (UnityEngine.Object)null)
+                                if (hit.collider != null)
                                 {
                                     endPos = hit.point;
                                 }
@@ -455,7 +454,7 @@ namespace EntityStates.MelTStates
                                 if (NetworkServer.active)
                                 {
                                     GameObject gameObject;
-                                    if (base.characterBody.GetBuffCount(MELTPlugin.MELTSurvivor.heatBuffIndex) > MELTPlugin.MELTSurvivor.overdriveHeat.Value && (bool)laserTracerBigPrefab)
+                                    if (base.characterBody.GetBuffCount(MELTPlugin.MELTSurvivor.heatBuffIndex) > MELTPlugin.MELTSurvivor.overdriveHeat.Value && laserTracerBigPrefab)
                                         gameObject = UnityEngine.Object.Instantiate<GameObject>(laserTracerBigPrefab, transform.position, transform.rotation);
                                     else
                                         gameObject = UnityEngine.Object.Instantiate<GameObject>(laserTracerPrefab, transform.position, transform.rotation);
@@ -550,21 +549,21 @@ namespace EntityStates.MelTStates
                     ba.Fire();
                     base.characterBody.RecalculateStats();
                 }
-                if ((bool)laserTracerPrefab)
+                if (laserTracerPrefab)
                 {
                     ModelLocator modelLocator = base.gameObject.GetComponent<ModelLocator>();
-                    if ((bool)modelLocator && (bool)modelLocator.modelTransform)
+                    if (modelLocator && modelLocator.modelTransform)
                     {
-                        global::ChildLocator component = modelLocator.modelTransform.GetComponent<global::ChildLocator>();
-                        if ((bool)component)
+                        ChildLocator component = modelLocator.modelTransform.GetComponent<ChildLocator>();
+                        if (component)
                         {
                             Transform transform = component.FindChild("LaserMuzzle");
-                            if ((bool)transform)
+                            if (transform)
                             {
                                 Vector3 startPos;
                                 Vector3 endPos;
 
-                                if ((UnityEngine.Object)hit.collider != (UnityEngine.Object)null)
+                                if (hit.collider != null)
                                 {
                                     endPos = hit.point;
                                 }
@@ -579,7 +578,7 @@ namespace EntityStates.MelTStates
                                 if (NetworkServer.active)
                                 {
                                     GameObject gameObject;
-                                    if (base.characterBody.GetBuffCount(MELTPlugin.MELTSurvivor.heatBuffIndex) > MELTPlugin.MELTSurvivor.overdriveHeat.Value && (bool)laserTracerBigPrefab)
+                                    if (base.characterBody.GetBuffCount(MELTPlugin.MELTSurvivor.heatBuffIndex) > MELTPlugin.MELTSurvivor.overdriveHeat.Value && laserTracerBigPrefab)
                                         gameObject = UnityEngine.Object.Instantiate<GameObject>(laserTracerBigPrefab, transform.position, transform.rotation);
                                     else
                                         gameObject = UnityEngine.Object.Instantiate<GameObject>(laserTracerPrefab, transform.position, transform.rotation);
