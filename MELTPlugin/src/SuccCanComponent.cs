@@ -31,8 +31,6 @@ public class SuccCanComponent : MonoBehaviour
             // team, filling the rented list.
             RoR2.Orbs.BounceOrb.SearchForTargets(bullseyeSearch, teamFilter.teamIndex, base.gameObject.transform.position, 25f, 40, list, new List<HealthComponent>());
 
-            float fractionDivisor = 1f;
-
             for (int i = 0; i < list.Count; i++)
             {
                 HurtBox hurtBox = list[i];

@@ -64,36 +64,35 @@ namespace MELTComponents {
             if (NetworkServer.active) {
                 Vector3 position = this.transform.position;
                 float radius = 15f;
-                LayerIndex entityPrecise = LayerIndex.entityPrecise;
-                Collider[] array = Physics.OverlapSphere(position, radius, entityPrecise.mask);
-                CharacterBody[] array2 = new CharacterBody[array.Length];
-                int num = 0;
-                for (int i = 0; i < array.Length; i++) {
-                    CharacterBody characterBody = Util.HurtBoxColliderToBody(array[i]);
-                    if (characterBody && Array.IndexOf<CharacterBody>(array2, characterBody, 0, num) == -1) {
-                        array2[num++] = characterBody;
+                Collider[] colliders = Physics.OverlapSphere(position, radius, LayerIndex.entityPrecise.mask);
+                CharacterBody[] bodies = new CharacterBody[colliders.Length];
+                int bodyCount = 0;
+                for (int i = 0; i < colliders.Length; i++) {
+                    CharacterBody characterBody = Util.HurtBoxColliderToBody(colliders[i]);
+                    if (characterBody && Array.IndexOf<CharacterBody>(bodies, characterBody, 0, bodyCount) == -1) {
+                        bodies[bodyCount++] = characterBody;
                     }
                 }
 
                 bool proceed = false;
-                foreach (CharacterBody characterBody2 in array2) {
-                    if (characterBody2)
+                foreach (CharacterBody characterBody in bodies) {
+                    if (characterBody)
                     {
-                        if (characterBody2.isPlayerControlled && MELTPlugin.MELTSurvivor.warpDuringUnlock.Value)
+                        if (characterBody.isPlayerControlled && MELTPlugin.MELTSurvivor.warpDuringUnlock.Value)
                         {
                             EffectManager.SpawnEffect(EntityStates.GenericCharacterDeath.voidDeathEffect, new EffectData
                             {
-                                origin = characterBody2.corePosition,
-                                scale = characterBody2.bestFitRadius
+                                origin = characterBody.corePosition,
+                                scale = characterBody.bestFitRadius
                             }, true);
-                            Destroy(characterBody2.gameObject);
+                            Destroy(characterBody.gameObject);
                             proceed = true;
                         }
                         else
                         {
-                            if (characterBody2.healthComponent)
+                            if (characterBody.healthComponent)
                             {
-                                characterBody2.healthComponent.Suicide(this.gameObject, this.gameObject, DamageType.BypassOneShotProtection);
+                                characterBody.healthComponent.Suicide(this.gameObject, this.gameObject, DamageType.BypassOneShotProtection);
                             }
                         }
                     }

@@ -32,8 +32,8 @@ namespace MELTComponents {
             if (counter < counterMax) {
                 var hurtBoxesList = HG.CollectionPool<HurtBox, List<HurtBox>>.RentCollection();
 
-                var bullseyeSearchHopefully = new BullseyeSearch();
-                BounceOrb.SearchForTargets(bullseyeSearchHopefully, teamFilter.teamIndex, gameObject.transform.position,
+                var bullseyeSearch = new BullseyeSearch();
+                BounceOrb.SearchForTargets(bullseyeSearch, teamFilter.teamIndex, gameObject.transform.position,
                     25f, 40, hurtBoxesList, new List<HealthComponent>());
 
                 for (var i = 0; i < hurtBoxesList.Count; i++) {

@@ -29,8 +29,8 @@ namespace MELTComponents {
                 if (target && target.GetComponent<CharacterBody>()) {
                     var hurtBoxesList = HG.CollectionPool<HurtBox, List<HurtBox>>.RentCollection();
 
-                    var bullseyeSearchHopefully = new BullseyeSearch();
-                    BounceOrb.SearchForTargets(bullseyeSearchHopefully, target.GetComponent<CharacterBody>().teamComponent.teamIndex, target.transform.position,
+                    var bullseyeSearch = new BullseyeSearch();
+                    BounceOrb.SearchForTargets(bullseyeSearch, target.GetComponent<CharacterBody>().teamComponent.teamIndex, target.transform.position,
                         10f, 40, hurtBoxesList, new List<HealthComponent>());
                     
                     for (int i = 0; i < hurtBoxesList.Count; i++) {

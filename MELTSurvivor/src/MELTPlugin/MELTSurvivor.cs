@@ -345,13 +345,13 @@ namespace MELTPlugin
                         
                     // A zero-damage hit is used only to carry the freeze. NonLethal keeps it from
                     // killing, and BypassArmor keeps armor from changing the result.
-                    var damageReport = new DamageInfo();
-                    damageReport.damage = 0f;
-                    damageReport.crit = false;
-                    damageReport.force = new Vector3(0, 0, 0);
-                    damageReport.rejected = false;
-                    damageReport.damageType = DamageType.Freeze2s | DamageType.BypassArmor | DamageType.NonLethal;
-                    self.healthComponent.TakeDamage(damageReport);
+                    var damageInfo = new DamageInfo();
+                    damageInfo.damage = 0f;
+                    damageInfo.crit = false;
+                    damageInfo.force = new Vector3(0, 0, 0);
+                    damageInfo.rejected = false;
+                    damageInfo.damageType = DamageType.Freeze2s | DamageType.BypassArmor | DamageType.NonLethal;
+                    self.healthComponent.TakeDamage(damageInfo);
                     self.ClearTimedBuffs(frostBuffIndex);
                 }
             };
@@ -416,18 +416,18 @@ namespace MELTPlugin
                 {
                     // -22 marks that no shield was saved. A real shield value of exactly -22 would
                     // never be restored, but shield is not expected to go negative.
-                    float temp = -22f;
+                    float savedShield = -22f;
                     if (self.body && (self.body.baseNameToken == "NEMMULT_NAME") && self.body.healthComponent)
                     {
-                        temp = self.body.healthComponent.shield;
+                        savedShield = self.body.healthComponent.shield;
                         // Shield is zeroed only while the base overlay update runs, so the vanilla
                         // shield overlay is not added. It is put back right after.
                         self.body.healthComponent.shield = 0f;       
                     }
                     orig(self);
-                    if (self.body && self.body.baseNameToken == "NEMMULT_NAME" && self.body.healthComponent && temp != -22f)
+                    if (self.body && self.body.baseNameToken == "NEMMULT_NAME" && self.body.healthComponent && savedShield != -22f)
                     {
-                        self.body.healthComponent.shield = temp;
+                        self.body.healthComponent.shield = savedShield;
                     }
                 }
             };
@@ -489,29 +489,29 @@ namespace MELTPlugin
 
                         // This driver is added to the spawned invader only, not to the shared
                         // doppelganger prefab.
-                        MELTAISkillDriver retool = melt.AddComponent<MELTAISkillDriver>();
-                        retool.customName = "MELTEquipment";
-                        retool.skillSlot = SkillSlot.None;
-                        retool.requiredSkill = null;
-                        retool.requireSkillReady = false;
-                        retool.minDistance = 0f;
-                        retool.maxDistance = 50f;
-                        retool.moveTargetType = AISkillDriver.TargetType.CurrentEnemy;
-                        retool.movementType = AISkillDriver.MovementType.StrafeMovetarget;
-                        retool.moveInputScale = 1f; 
-                        retool.aimType = AISkillDriver.AimType.MoveDirection;
-                        retool.selectionRequiresTargetLoS = true;
-                        retool.ignoreNodeGraph = false;
-                        retool.shouldSprint = true;
-                        retool.shouldTapButton = false;
-                        retool.buttonPressType = AISkillDriver.ButtonPressType.Abstain;
-                        retool.driverUpdateTimerOverride = 0.1f;
-                        retool.resetCurrentEnemyOnNextDriverSelection = false;
-                        retool.noRepeat = false;
-                        retool.requireEquipmentReady = true;
-                        retool.selectionRequiresOnGround = false;
-                        retool.minHeat = 0;
-                        retool.maxHeat = 30;
+                        MELTAISkillDriver equipmentDriver = melt.AddComponent<MELTAISkillDriver>();
+                        equipmentDriver.customName = "MELTEquipment";
+                        equipmentDriver.skillSlot = SkillSlot.None;
+                        equipmentDriver.requiredSkill = null;
+                        equipmentDriver.requireSkillReady = false;
+                        equipmentDriver.minDistance = 0f;
+                        equipmentDriver.maxDistance = 50f;
+                        equipmentDriver.moveTargetType = AISkillDriver.TargetType.CurrentEnemy;
+                        equipmentDriver.movementType = AISkillDriver.MovementType.StrafeMovetarget;
+                        equipmentDriver.moveInputScale = 1f; 
+                        equipmentDriver.aimType = AISkillDriver.AimType.MoveDirection;
+                        equipmentDriver.selectionRequiresTargetLoS = true;
+                        equipmentDriver.ignoreNodeGraph = false;
+                        equipmentDriver.shouldSprint = true;
+                        equipmentDriver.shouldTapButton = false;
+                        equipmentDriver.buttonPressType = AISkillDriver.ButtonPressType.Abstain;
+                        equipmentDriver.driverUpdateTimerOverride = 0.1f;
+                        equipmentDriver.resetCurrentEnemyOnNextDriverSelection = false;
+                        equipmentDriver.noRepeat = false;
+                        equipmentDriver.requireEquipmentReady = true;
+                        equipmentDriver.selectionRequiresOnGround = false;
+                        equipmentDriver.minHeat = 0;
+                        equipmentDriver.maxHeat = 30;
                         
                         // Spawned on the network before SpawnBody so clients know about the master
                         // before its body exists.
@@ -576,9 +576,9 @@ namespace MELTPlugin
             LanguageAPI.Add("LOCKEDMELT_NAME", "Fix the Broken Robot");
             LanguageAPI.Add("LOCKEDMELT_CONTEXT", "Fix the Broken Robot");
 
-            var cocoonInteractible = Assets.MainAssetBundle.LoadAsset<GameObject>("MELTInteractible");
+            var interactible = Assets.MainAssetBundle.LoadAsset<GameObject>("MELTInteractible");
 
-            var purchaseInteraction = cocoonInteractible.AddComponent<PurchaseInteraction>();
+            var purchaseInteraction = interactible.AddComponent<PurchaseInteraction>();
             purchaseInteraction.displayNameToken = "LOCKEDMELT_NAME";
             purchaseInteraction.contextToken = "LOCKEDMELT_CONTEXT";
             // Costs one VolatileBattery. The price does not scale with difficulty and stays
@@ -594,28 +594,28 @@ namespace MELTPlugin
             purchaseInteraction.isShrine = false;
             purchaseInteraction.isGoldShrine = false;
 
-            var unlockableChanger = cocoonInteractible.AddComponent<MELTInteractible>();
+            var unlockableChanger = interactible.AddComponent<MELTInteractible>();
             unlockableChanger.target = purchaseInteraction;
             
             // The EntityLocator goes on the collider's object so that interaction raycasts hitting
             // the collider resolve to the root interactible.
-            var entityLocator = cocoonInteractible.GetComponentInChildren<BoxCollider>().gameObject.AddComponent<EntityLocator>();
-            entityLocator.entity = cocoonInteractible;
+            var entityLocator = interactible.GetComponentInChildren<BoxCollider>().gameObject.AddComponent<EntityLocator>();
+            entityLocator.entity = interactible;
 
-            var highlight = cocoonInteractible.AddComponent<Highlight>();
-            highlight.targetRenderer = cocoonInteractible.GetComponentInChildren<MeshRenderer>();
+            var highlight = interactible.AddComponent<Highlight>();
+            highlight.targetRenderer = interactible.GetComponentInChildren<MeshRenderer>();
             highlight.strength = 1f;
             highlight.highlightColor = Highlight.HighlightColor.interactive;
 
-            var hologram = cocoonInteractible.AddComponent<RoR2.Hologram.HologramProjector>();
-            hologram.hologramPivot = cocoonInteractible.transform.GetChild(2);
+            var hologram = interactible.AddComponent<RoR2.Hologram.HologramProjector>();
+            hologram.hologramPivot = interactible.transform.GetChild(2);
             hologram.displayDistance = 5f;
             hologram.disableHologramRotation = true;
 
             // The networked clone becomes the prefab that is spawned later. The loaded source
             // object is then destroyed.
-            unlockInteractible = PrefabAPI.InstantiateClone(cocoonInteractible, "MELTMissionInteractible", true);
-            GameObject.Destroy(cocoonInteractible);
+            unlockInteractible = PrefabAPI.InstantiateClone(interactible, "MELTMissionInteractible", true);
+            GameObject.Destroy(interactible);
         }
 
         /// <summary>
@@ -1386,11 +1386,11 @@ namespace MELTPlugin
                 if (bone)
                 {
                     bone.gameObject.layer = LayerIndex.ragdoll.intVal;
-                    var collider2 = bone.GetComponent<Collider>();
-                    if (collider2)
+                    var boneCollider = bone.GetComponent<Collider>();
+                    if (boneCollider)
                     {
-                        collider2.material = boneMat;
-                        collider2.sharedMaterial = boneMat;
+                        boneCollider.material = boneMat;
+                        boneCollider.sharedMaterial = boneMat;
                     }
                 }
             }
@@ -1933,9 +1933,9 @@ namespace MELTPlugin
             //DEFAULT BASIC MELT SKILLS SETUP
             private void SkillSetup()
         {
-            foreach (GenericSkill obj in characterPrefab.GetComponentsInChildren<GenericSkill>())
+            foreach (GenericSkill genericSkill in characterPrefab.GetComponentsInChildren<GenericSkill>())
             {
-                GameObject.DestroyImmediate(obj);
+                GameObject.DestroyImmediate(genericSkill);
             }
 
             LanguageAPI.Add("KEYWORD_MELTHEATADD", "<style=cIsHealth>[ +HEAT ]\r\nDIRECTIVE INCREASES HEAT</style>");
@@ -2045,8 +2045,8 @@ namespace MELTPlugin
 
                 component.primary.SetFieldValue("_skillFamily", newFamily);
 
-                SkillFamily component2 = component.primary.skillFamily;
-                component2.variants[0] = new SkillFamily.Variant
+                SkillFamily skillFamily = component.primary.skillFamily;
+                skillFamily.variants[0] = new SkillFamily.Variant
                 {
                     skillDef = firePrimarySkillDef1,
                     unlockableName = "",
@@ -2160,8 +2160,8 @@ namespace MELTPlugin
 
                 component.secondary.SetFieldValue("_skillFamily", newFamily);
 
-                SkillFamily component2 = component.secondary.skillFamily;
-                component2.variants[0] = new SkillFamily.Variant
+                SkillFamily skillFamily = component.secondary.skillFamily;
+                skillFamily.variants[0] = new SkillFamily.Variant
                 {
                     skillDef = secondarySkillDef1,
                     unlockableName = "",
@@ -2276,8 +2276,8 @@ namespace MELTPlugin
 
                 component.utility.SetFieldValue("_skillFamily", newFamily);
 
-                SkillFamily component2 = component.utility.skillFamily;
-                component2.variants[0] = new SkillFamily.Variant
+                SkillFamily skillFamily = component.utility.skillFamily;
+                skillFamily.variants[0] = new SkillFamily.Variant
                 {
                     skillDef = utilitySkillDef1,
                     unlockableName = "",
@@ -2377,8 +2377,8 @@ namespace MELTPlugin
 
                 component.special.SetFieldValue("_skillFamily", newFamily);
 
-                SkillFamily component2 = component.special.skillFamily;
-                component2.variants[0] = new SkillFamily.Variant
+                SkillFamily skillFamily = component.special.skillFamily;
+                skillFamily.variants[0] = new SkillFamily.Variant
                 {
                     skillDef = specialSkillDef1,
                     unlockableName = "",
@@ -2474,10 +2474,10 @@ namespace MELTPlugin
                 LoadoutAPI.AddSkillDef(alt1SkillDef1);
                 primaryAlt1 = alt1SkillDef1;
 
-                SkillFamily component2 = component.primary.skillFamily;
+                SkillFamily skillFamily = component.primary.skillFamily;
                 // Adds one variant to the existing primary family, so PrimarySetup must run first.
-                System.Array.Resize<SkillFamily.Variant>(ref component2.variants, component2.variants.Length + 1);
-                component2.variants[component2.variants.Length - 1] = new SkillFamily.Variant
+                System.Array.Resize<SkillFamily.Variant>(ref skillFamily.variants, skillFamily.variants.Length + 1);
+                skillFamily.variants[skillFamily.variants.Length - 1] = new SkillFamily.Variant
                 {
                     skillDef = alt1SkillDef1,
                     unlockableName = "",

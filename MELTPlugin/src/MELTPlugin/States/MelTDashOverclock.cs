@@ -365,27 +365,27 @@ namespace MELTPlugin.States
                             this.PlayAnimation("Impact", "LightImpact");
                             for (int i = 0; i < this.victimsStruck.Count; i++)
                             {
-                                float num = 0f;
+                                float massOfVictim = 0f;
                                 HurtBox hurtBox = this.victimsStruck[i];
                                 if (hurtBox.healthComponent)
                                 {
-                                    CharacterMotor component = hurtBox.healthComponent.GetComponent<CharacterMotor>();
-                                    if (component)
+                                    CharacterMotor victimMotor = hurtBox.healthComponent.GetComponent<CharacterMotor>();
+                                    if (victimMotor)
                                     {
-                                        num = component.mass;
+                                        massOfVictim = victimMotor.mass;
                                     }
                                     else
                                     {
-                                        Rigidbody component2 = hurtBox.healthComponent.GetComponent<Rigidbody>();
-                                        if (component2)
+                                        Rigidbody victimRigidbody = hurtBox.healthComponent.GetComponent<Rigidbody>();
+                                        if (victimRigidbody)
                                         {
-                                            num = component2.mass;
+                                            massOfVictim = victimRigidbody.mass;
                                         }
                                     }
                                     // Mass comes from the CharacterMotor, falling back to a
                                     // Rigidbody; a target with neither counts as 0 and never stops
                                     // the dash.
-                                    if (num >= ToolbotDash.massThresholdForKnockback)
+                                    if (massOfVictim >= ToolbotDash.massThresholdForKnockback)
                                     {
                                         // In overdrive a heavy target only pushes the dasher back,
                                         // scaled by the target's mass times 6.5, and the dash
@@ -396,7 +396,7 @@ namespace MELTPlugin.States
                                             {
                                                 damage = 0,
                                                 procCoefficient = 0,
-                                                force = attack.forceVector * num * 6.5f,
+                                                force = attack.forceVector * massOfVictim * 6.5f,
                                                 inflictor = base.gameObject,
                                                 attacker = base.gameObject,
                                             };

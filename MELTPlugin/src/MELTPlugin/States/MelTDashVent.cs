@@ -53,15 +53,15 @@ namespace MELTPlugin.States
             // The timestamp is measured against fixedAge, so it starts at zero for each dash.
             this.heatTimeStamp = 0;
             this.duration = this.baseDuration;
-            Transform vacuumBody = base.gameObject.GetComponent<MELTComponent>().childLocator.FindChild("VacuumParticle");
+            Transform vacuumParticle = base.gameObject.GetComponent<MELTComponent>().childLocator.FindChild("VacuumParticle");
            
-            if (vacuumBody)
+            if (vacuumParticle)
             {
 
-                if (vacuumBody.gameObject.activeSelf == false)
-                    vacuumBody.gameObject.SetActive(true);
+                if (vacuumParticle.gameObject.activeSelf == false)
+                    vacuumParticle.gameObject.SetActive(true);
 
-                vacuumBody.gameObject.GetComponent<ParticleSystem>().Play();
+                vacuumParticle.gameObject.GetComponent<ParticleSystem>().Play();
                 
             }
             if (base.isAuthority)
@@ -128,11 +128,11 @@ namespace MELTPlugin.States
         }
         public override void OnExit()
         {
-            Transform vacuumBody = base.gameObject.GetComponent<MELTComponent>().childLocator.FindChild("VacuumParticle");
+            Transform vacuumParticle = base.gameObject.GetComponent<MELTComponent>().childLocator.FindChild("VacuumParticle");
 
-            if (vacuumBody)
+            if (vacuumParticle)
             {
-                vacuumBody.gameObject.GetComponent<ParticleSystem>().Stop(true, ParticleSystemStopBehavior.StopEmitting);
+                vacuumParticle.gameObject.GetComponent<ParticleSystem>().Stop(true, ParticleSystemStopBehavior.StopEmitting);
             }
 
             if (base.characterBody)
@@ -316,33 +316,33 @@ namespace MELTPlugin.States
                         base.AddRecoil(-0.5f * ToolbotDash.recoilAmplitude, -0.5f * ToolbotDash.recoilAmplitude, -0.5f * ToolbotDash.recoilAmplitude, 0.5f * ToolbotDash.recoilAmplitude);
                         for (int i = 0; i < this.victimsStruck.Count; i++)
                         {
-                            float num = 0.0f;
+                            float massOfVictim = 0.0f;
                             if (this.victimsStruck[i].healthComponent)
                             {
-                                HealthComponent healthComponent = this.victimsStruck[i].healthComponent;
-                                CharacterMotor component = healthComponent.GetComponent<CharacterMotor>();
+                                HealthComponent victimHealth = this.victimsStruck[i].healthComponent;
+                                CharacterMotor victimMotor = victimHealth.GetComponent<CharacterMotor>();
 
-                                if (component)
+                                if (victimMotor)
                                 {
-                                    num = component.mass;
+                                    massOfVictim = victimMotor.mass;
                                 }
                                 else
                                 {
-                                    Rigidbody component2 = healthComponent.GetComponent<Rigidbody>();
-                                    if (component2)
+                                    Rigidbody victimRigidbody = victimHealth.GetComponent<Rigidbody>();
+                                    if (victimRigidbody)
                                     {
-                                        num = component2.mass;
+                                        massOfVictim = victimRigidbody.mass;
                                     }
                                 }
                                 // Targets at or above the knockback mass threshold end the dash in
                                 // an impact state.
-                                if (num >= ToolbotDash.massThresholdForKnockback)
+                                if (massOfVictim >= ToolbotDash.massThresholdForKnockback)
                                 {
                                    
                                     this.interupted=true;
                                     this.outer.SetNextState(new ToolbotDashImpact
                                     {
-                                        victimHealthComponent = healthComponent,
+                                        victimHealthComponent = victimHealth,
                                         idealDirection = this.idealDirection,
                                         damageBoostFromSpeed = this.GetDamageBoostFromSpeed(),
                                         isCrit = this.attack.isCrit

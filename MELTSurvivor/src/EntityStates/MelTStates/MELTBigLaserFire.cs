@@ -112,14 +112,14 @@ namespace EntityStates.MelTStates
 
             if (MelTLaser.laserTracerBigPrefab)
             {
-                ModelLocator component = base.gameObject.GetComponent<ModelLocator>();
-                if (component && component.modelTransform)
+                ModelLocator modelLocator = base.gameObject.GetComponent<ModelLocator>();
+                if (modelLocator && modelLocator.modelTransform)
                 {
-                    Transform transform = component.modelTransform.GetComponent<ChildLocator>().FindChild("LaserMuzzle");
-                    if (transform)
+                    Transform muzzle = modelLocator.modelTransform.GetComponent<ChildLocator>().FindChild("LaserMuzzle");
+                    if (muzzle)
                     {
 
-                        var startPos1 = transform.position;
+                        var startPos1 = muzzle.position;
                         Vector3 endPos1;
                         
                         if (hitInfo.collider != null)
@@ -132,15 +132,15 @@ namespace EntityStates.MelTStates
                             endPos1 = aimRay.origin + (aimRay.direction * maxDistance);
                         }
 
-                        startPos1 = transform.position;
+                        startPos1 = muzzle.position;
 
                         // The host spawns its own tracer and tells clients; a client sends its
                         // tracer request to the server.
                         if (NetworkServer.active)
                         {
-                             GameObject TracerObject = UnityEngine.Object.Instantiate(MelTLaser.laserTracerBigPrefab, transform.position, transform.rotation);
-                            TracerObject.GetComponent<CustomTracer>().startPoint = startPos1;
-                            TracerObject.GetComponent<CustomTracer>().endPoint = endPos1;
+                             GameObject tracerObject = UnityEngine.Object.Instantiate(MelTLaser.laserTracerBigPrefab, muzzle.position, muzzle.rotation);
+                            tracerObject.GetComponent<CustomTracer>().startPoint = startPos1;
+                            tracerObject.GetComponent<CustomTracer>().endPoint = endPos1;
                             new LaserTracerNetworkMessage
                             {
                                 startPos = startPos1,
@@ -187,21 +187,21 @@ namespace EntityStates.MelTStates
             {
                 // Frost stacks are 8 × chargeFrac truncated but at least 1, and each lasts that
                 // many seconds; at 0.5 charge, four 4-second stacks.
-                int num = (int)(8f * chargeFrac);
-                if (num < 1)
+                int frostStacks = (int)(8f * chargeFrac);
+                if (frostStacks < 1)
                 {
-                    num = 1;
+                    frostStacks = 1;
                 }
                 if (NetworkServer.active)
                 {
-                    for (int i = 0; i < num; i++)
-                        hit.entityObject.GetComponent<HealthComponent>().body.AddTimedBuff(MELTPlugin.MELTSurvivor.frostBuffIndex,num);
+                    for (int i = 0; i < frostStacks; i++)
+                        hit.entityObject.GetComponent<HealthComponent>().body.AddTimedBuff(MELTPlugin.MELTSurvivor.frostBuffIndex,frostStacks);
                 }
                 else
                 {
                     new FrostNetworkMessage
                     {
-                        frostAmount = num,
+                        frostAmount = frostStacks,
                         target = hit.entityObject
                     }.Send(NetworkDestination.Server);
                 }
@@ -216,21 +216,21 @@ namespace EntityStates.MelTStates
             {
                 // Overdrive variant: 15 × chargeFrac stacks, at least 1; at full charge, fifteen
                 // 15-second stacks.
-                int num = (int)(15f * chargeFrac);
-                if (num < 1)
+                int frostStacks = (int)(15f * chargeFrac);
+                if (frostStacks < 1)
                 {
-                    num = 1;
+                    frostStacks = 1;
                 }
                 if (NetworkServer.active)
                 {
-                    for (int i = 0; i < num; i++)
-                        hit.entityObject.GetComponent<HealthComponent>().body.AddTimedBuff(MELTPlugin.MELTSurvivor.frostBuffIndex, num);
+                    for (int i = 0; i < frostStacks; i++)
+                        hit.entityObject.GetComponent<HealthComponent>().body.AddTimedBuff(MELTPlugin.MELTSurvivor.frostBuffIndex, frostStacks);
                 }
                 else
                 {
                     new FrostNetworkMessage
                     {
-                        frostAmount = num,
+                        frostAmount = frostStacks,
                         target = hit.entityObject
                     }.Send(NetworkDestination.Server);
                 }

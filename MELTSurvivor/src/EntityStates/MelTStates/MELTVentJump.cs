@@ -40,8 +40,8 @@ namespace EntityStates.MelTStates
 					BounceOrb.SearchForTargets(ventSearch, this.characterBody.teamComponent.teamIndex, base.gameObject.transform.position, 20f, 40, ventTargets, new List<HealthComponent>());
 					for (int i = 0; i < ventTargets.Count; i++)
 					{
-						HurtBox targuh = ventTargets[i];
-						if (targuh)
+						HurtBox ventTarget = ventTargets[i];
+						if (ventTarget)
 						{
 							DamageInfo damageInfo = new DamageInfo();
 							damageInfo.damage = 0f;
@@ -55,7 +55,7 @@ namespace EntityStates.MelTStates
 							damageInfo.position = ventTargets[i].healthComponent.gameObject.transform.position;
 							damageInfo.damageColorIndex = DamageColorIndex.Bleed;
 							damageInfo.attacker = base.gameObject;
-							targuh.healthComponent.TakeDamage(damageInfo);
+							ventTarget.healthComponent.TakeDamage(damageInfo);
 						}
 					}
 				}

@@ -319,18 +319,18 @@ namespace EntityStates.MelTStates
                         {
                             float massOfVictim = 0f;
                             HealthComponent victimHealth = this.victimsStruck[i];
-                            CharacterMotor characterMotor = victimHealth.GetComponent<CharacterMotor>();
-                            if (characterMotor)
+                            CharacterMotor victimMotor = victimHealth.GetComponent<CharacterMotor>();
+                            if (victimMotor)
                             {
-                                massOfVictim = characterMotor.mass;
+                                massOfVictim = victimMotor.mass;
 
                             }
                             else
                             {
-                                Rigidbody component = victimHealth.GetComponent<Rigidbody>();
-                                if (component)
+                                Rigidbody victimRigidbody = victimHealth.GetComponent<Rigidbody>();
+                                if (victimRigidbody)
                                 {
-                                    massOfVictim = component.mass;
+                                    massOfVictim = victimRigidbody.mass;
                                 }
                             }
 

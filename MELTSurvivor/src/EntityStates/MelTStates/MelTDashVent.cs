@@ -29,11 +29,11 @@ namespace EntityStates.MelTStates
 			// The timestamp resets here so the first heat tick comes one interval after entry.
 			this.heatTimeStamp = 0.0f;
 			this.duration = this.baseDuration;
-			Transform part = base.gameObject.GetComponent<MelTComponent>().childLocator.FindChild("VacuumParticle");
-			if (part)
+			Transform vacuumParticle = base.gameObject.GetComponent<MelTComponent>().childLocator.FindChild("VacuumParticle");
+			if (vacuumParticle)
 			{
-				if (!part.gameObject.activeSelf)part.gameObject.SetActive(true);
-				part.gameObject.GetComponent<ParticleSystem>().Play(true);
+				if (!vacuumParticle.gameObject.activeSelf)vacuumParticle.gameObject.SetActive(true);
+				vacuumParticle.gameObject.GetComponent<ParticleSystem>().Play(true);
 			}
 			if (base.isAuthority)
 			{
@@ -92,10 +92,10 @@ namespace EntityStates.MelTStates
 
 		public override void OnExit()
 		{
-			Transform part = base.gameObject.GetComponent<MelTComponent>().childLocator.FindChild("VacuumParticle");
-			if (part)
+			Transform vacuumParticle = base.gameObject.GetComponent<MelTComponent>().childLocator.FindChild("VacuumParticle");
+			if (vacuumParticle)
 			{
-				part.gameObject.GetComponent<ParticleSystem>().Stop(true, ParticleSystemStopBehavior.StopEmitting);
+				vacuumParticle.gameObject.GetComponent<ParticleSystem>().Stop(true, ParticleSystemStopBehavior.StopEmitting);
 			}
 			if (base.characterBody)
 			{
@@ -157,12 +157,12 @@ namespace EntityStates.MelTStates
 		{
 			if (base.inputBank)
 			{
-				Vector2 normalized = Util.Vector3XZToVector2XY(base.inputBank.moveVector);
+				Vector2 vector = Util.Vector3XZToVector2XY(base.inputBank.moveVector);
 				// With no move input, the previous direction is kept instead of being set to zero.
-				if (normalized != Vector2.zero)
+				if (vector != Vector2.zero)
 				{
-					normalized.Normalize();
-					this.idealDirection = new Vector3(normalized.x, 0f, normalized.y).normalized;
+					vector.Normalize();
+					this.idealDirection = new Vector3(vector.x, 0f, vector.y).normalized;
 				}
 			}
 		}
@@ -191,8 +191,8 @@ namespace EntityStates.MelTStates
 					BounceOrb.SearchForTargets(ventSearch, this.characterBody.teamComponent.teamIndex, base.gameObject.transform.position, 10f, 40, ventTargets, new List<HealthComponent>());
 					for (int i = 0; i < ventTargets.Count; i++)
 					{
-						HurtBox targuh = ventTargets[i];
-						if (targuh)
+						HurtBox ventTarget = ventTargets[i];
+						if (ventTarget)
 						{
 							DamageInfo damageInfo = new DamageInfo();
 							damageInfo.damage = 0f;
@@ -214,7 +214,7 @@ namespace EntityStates.MelTStates
 							damageInfo.position = ventTargets[i].healthComponent.gameObject.transform.position;
 							damageInfo.damageColorIndex = DamageColorIndex.Bleed;
 							damageInfo.attacker = base.gameObject;
-							targuh.healthComponent.TakeDamage(damageInfo);
+							ventTarget.healthComponent.TakeDamage(damageInfo);
 						}
 					}
 				}	
@@ -288,30 +288,30 @@ namespace EntityStates.MelTStates
 						base.AddRecoil(-0.5f * ToolbotDash.recoilAmplitude, -0.5f * ToolbotDash.recoilAmplitude, -0.5f * ToolbotDash.recoilAmplitude, 0.5f * ToolbotDash.recoilAmplitude);
 						for (int k = 0; k < this.victimsStruck.Count; k++)
 						{
-							float num = 0f;
-							HealthComponent healthComponent = this.victimsStruck[k];
-							CharacterMotor component = healthComponent.GetComponent<CharacterMotor>();
-							if (component)
+							float massOfVictim = 0f;
+							HealthComponent victimHealth = this.victimsStruck[k];
+							CharacterMotor victimMotor = victimHealth.GetComponent<CharacterMotor>();
+							if (victimMotor)
 							{
-								num = component.mass;
+								massOfVictim = victimMotor.mass;
 							}
 							else
 							{
-								Rigidbody component2 = healthComponent.GetComponent<Rigidbody>();
-								if (component2)
+								Rigidbody victimRigidbody = victimHealth.GetComponent<Rigidbody>();
+								if (victimRigidbody)
 								{
-									num = component2.mass;
+									massOfVictim = victimRigidbody.mass;
 								}
 							}
 							// A target at or above the mass threshold stops the dash and hands off
 							// to the impact state. The flag set here stops OnExit from draining
 							// the remaining heat.
-							if (num >= ToolbotDash.massThresholdForKnockback)
+							if (massOfVictim >= ToolbotDash.massThresholdForKnockback)
 							{
 								this.interupted = true;
 								this.outer.SetNextState(new ToolbotDashImpact
 								{
-									victimHealthComponent = healthComponent,
+									victimHealthComponent = victimHealth,
 									idealDirection = this.idealDirection,
 									damageBoostFromSpeed = this.GetDamageBoostFromSpeed(),
 									isCrit = this.attack.isCrit,

@@ -425,11 +425,11 @@ namespace EntityStates.MelTStates
                     ModelLocator modelLocator = base.gameObject.GetComponent<ModelLocator>();
                     if (modelLocator && modelLocator.modelTransform)
                     {
-                        ChildLocator component = modelLocator.modelTransform.GetComponent<ChildLocator>();
-                        if (component)
+                        ChildLocator childLocator = modelLocator.modelTransform.GetComponent<ChildLocator>();
+                        if (childLocator)
                         {
-                            Transform transform = component.FindChild("LaserMuzzle");
-                            if (transform)
+                            Transform muzzle = childLocator.FindChild("LaserMuzzle");
+                            if (muzzle)
                             {
                                 
                                 Vector3 startPos;
@@ -447,19 +447,19 @@ namespace EntityStates.MelTStates
                                     endPos = modifiedAimRay.origin + modifiedAimRay.direction * maxDistanceT;
                                 }
 
-                                startPos = transform.position;
+                                startPos = muzzle.position;
                                 // The server creates the tracer itself and sends it to the
                                 // clients. A client sends it only to the server, marked as not
                                 // from the server, and creates no local copy here.
                                 if (NetworkServer.active)
                                 {
-                                    GameObject gameObject;
+                                    GameObject tracerObject;
                                     if (base.characterBody.GetBuffCount(MELTPlugin.MELTSurvivor.heatBuffIndex) > MELTPlugin.MELTSurvivor.overdriveHeat.Value && laserTracerBigPrefab)
-                                        gameObject = UnityEngine.Object.Instantiate<GameObject>(laserTracerBigPrefab, transform.position, transform.rotation);
+                                        tracerObject = UnityEngine.Object.Instantiate<GameObject>(laserTracerBigPrefab, muzzle.position, muzzle.rotation);
                                     else
-                                        gameObject = UnityEngine.Object.Instantiate<GameObject>(laserTracerPrefab, transform.position, transform.rotation);
-                                    gameObject.GetComponent<CustomTracer>().startPoint = startPos;
-                                    gameObject.GetComponent<CustomTracer>().endPoint = endPos;
+                                        tracerObject = UnityEngine.Object.Instantiate<GameObject>(laserTracerPrefab, muzzle.position, muzzle.rotation);
+                                    tracerObject.GetComponent<CustomTracer>().startPoint = startPos;
+                                    tracerObject.GetComponent<CustomTracer>().endPoint = endPos;
                                     new LaserTracerNetworkMessage()
                                     {
                                         startPos = startPos,
@@ -554,11 +554,11 @@ namespace EntityStates.MelTStates
                     ModelLocator modelLocator = base.gameObject.GetComponent<ModelLocator>();
                     if (modelLocator && modelLocator.modelTransform)
                     {
-                        ChildLocator component = modelLocator.modelTransform.GetComponent<ChildLocator>();
-                        if (component)
+                        ChildLocator childLocator = modelLocator.modelTransform.GetComponent<ChildLocator>();
+                        if (childLocator)
                         {
-                            Transform transform = component.FindChild("LaserMuzzle");
-                            if (transform)
+                            Transform muzzle = childLocator.FindChild("LaserMuzzle");
+                            if (muzzle)
                             {
                                 Vector3 startPos;
                                 Vector3 endPos;
@@ -573,17 +573,17 @@ namespace EntityStates.MelTStates
                                     endPos = modifiedAimRay.origin + modifiedAimRay.direction * maxDistanceT;
                                 }
 
-                                startPos = transform.position;
+                                startPos = muzzle.position;
 
                                 if (NetworkServer.active)
                                 {
-                                    GameObject gameObject;
+                                    GameObject tracerObject;
                                     if (base.characterBody.GetBuffCount(MELTPlugin.MELTSurvivor.heatBuffIndex) > MELTPlugin.MELTSurvivor.overdriveHeat.Value && laserTracerBigPrefab)
-                                        gameObject = UnityEngine.Object.Instantiate<GameObject>(laserTracerBigPrefab, transform.position, transform.rotation);
+                                        tracerObject = UnityEngine.Object.Instantiate<GameObject>(laserTracerBigPrefab, muzzle.position, muzzle.rotation);
                                     else
-                                        gameObject = UnityEngine.Object.Instantiate<GameObject>(laserTracerPrefab, transform.position, transform.rotation);
-                                    gameObject.GetComponent<CustomTracer>().startPoint = startPos;
-                                    gameObject.GetComponent<CustomTracer>().endPoint = endPos;
+                                        tracerObject = UnityEngine.Object.Instantiate<GameObject>(laserTracerPrefab, muzzle.position, muzzle.rotation);
+                                    tracerObject.GetComponent<CustomTracer>().startPoint = startPos;
+                                    tracerObject.GetComponent<CustomTracer>().endPoint = endPos;
                                     new LaserTracerNetworkMessage()
                                     {
                                         startPos = startPos,
