@@ -549,13 +549,13 @@ namespace MELTPlugin
         [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.NoOptimization)]
         private void RegisterScepterStandalone()
         {
-            AncientScepter.ItemBase<AncientScepter.AncientScepterItem>.instance.RegisterScepterSkill(ScepterSpecailSetup(), "MEL-T", SkillSlot.Special, 0);
+            AncientScepter.ItemBase<AncientScepter.AncientScepterItem>.instance.RegisterScepterSkill(ScepterSpecialSetup(), "MEL-T", SkillSlot.Special, 0);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.NoOptimization)]
         private void RegisterScepterClassic()
         {
-            ThinkInvisible.ClassicItems.Scepter_V2.instance.RegisterScepterSkill(ScepterSpecailSetup(), "MEL-T", SkillSlot.Special, 0);
+            ThinkInvisible.ClassicItems.Scepter_V2.instance.RegisterScepterSkill(ScepterSpecialSetup(), "MEL-T", SkillSlot.Special, 0);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.NoOptimization)]
@@ -1957,7 +1957,7 @@ namespace MELTPlugin
             UtilitySetup();
             Utility2Setup();
 
-            SpecailSetup();
+            SpecialSetup();
         }
 
         private void RegisterStates()
@@ -2335,7 +2335,7 @@ namespace MELTPlugin
             }
 
             //SPECIAL
-            private void SpecailSetup()
+            private void SpecialSetup()
             {
                 SkillLocator component = characterPrefab.GetComponent<SkillLocator>();
 
@@ -2390,7 +2390,7 @@ namespace MELTPlugin
             /// Builds the scepter version of retool for the standalone Scepter plugin, and returns
             /// it without adding it to any family.
             /// </summary>
-            private SkillDef ScepterSpecailSetup()
+            private SkillDef ScepterSpecialSetup()
             {
                 LanguageAPI.Add("MELT_SCEPTERSPECIAL_SWAP_NAME", "BURNING POWER");
                 LanguageAPI.Add("MELT_SCEPTERSPECIAL_SWAP_DESCRIPTION", "SWITCHES THE FUNCTIONS OF MEL-T.\n<color=#d299ff>SCEPTER: FORCES HEAT TO 70 FOR 3s</color>");

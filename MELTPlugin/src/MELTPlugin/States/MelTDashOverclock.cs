@@ -43,7 +43,7 @@ namespace MELTPlugin.States
         /// Set when a heavy target ends the dash; OnExit then grants no heat for the remaining
         /// ticks.
         /// </summary>
-        public bool interupted = false;
+        public bool interrupted = false;
         private float hitPauseTimer = 0f;
         private bool inHitPause = false;
         private List<HurtBox> victimsStruck = new List<HurtBox>();
@@ -207,7 +207,7 @@ namespace MELTPlugin.States
             {
                 if (NetworkServer.active)
                 {
-                    if (heatToGain > heatGained && !interupted && !this.characterBody.HasBuff(MELTContentPackProvider.buffDefOverHeat))
+                    if (heatToGain > heatGained && !interrupted && !this.characterBody.HasBuff(MELTContentPackProvider.buffDefOverHeat))
                     {
                         for (int i = 0; i < heatToGain - heatGained; i++)
                         {
@@ -406,7 +406,7 @@ namespace MELTPlugin.States
                                         }
                                         else
                                         {
-                                            this.interupted = true;
+                                            this.interrupted = true;
                                             this.outer.SetNextState(new ToolbotDashImpact
                                             {
                                                 victimHealthComponent = hurtBox.healthComponent,

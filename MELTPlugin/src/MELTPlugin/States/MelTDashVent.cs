@@ -35,7 +35,7 @@ namespace MELTPlugin.States
         /// Set when the dash hands off to an impact state. That skips the remaining heat refund in
         /// OnExit.
         /// </summary>
-        public bool interupted=false;
+        public bool interrupted=false;
         private float duration;
         private Vector3 idealDirection;
         private OverlapAttack attack;
@@ -170,7 +170,7 @@ namespace MELTPlugin.States
                 // Removes the rest of the heatToGain stacks not yet vented, stopping at zero. If a
                 // dash ends at 10 of 30 ticks, up to 20 stacks are removed at once. A heavy-target
                 // interruption skips this.
-                if (heatToGain> heatGained && interupted==false)
+                if (heatToGain> heatGained && interrupted==false)
                 {
                     for(int i = 0; i < heatToGain-heatGained; i++)
                     {
@@ -339,7 +339,7 @@ namespace MELTPlugin.States
                                 if (massOfVictim >= ToolbotDash.massThresholdForKnockback)
                                 {
                                    
-                                    this.interupted=true;
+                                    this.interrupted=true;
                                     this.outer.SetNextState(new ToolbotDashImpact
                                     {
                                         victimHealthComponent = victimHealth,

@@ -107,7 +107,7 @@ namespace MELTPlugin.States
         /// body; a client asks the server to apply it. Returning true leaves the rest of the hit
         /// processing to the callbacks chained after it.
         /// </summary>
-        public bool LaserHitDeligate(ref BulletAttack.BulletHit hit)
+        public bool LaserHitDelegate(ref BulletAttack.BulletHit hit)
         {
             
             if (hit.entityObject.GetComponent<HealthComponent>() && hit.entityObject.GetComponent<HealthComponent>().body)
@@ -220,7 +220,7 @@ namespace MELTPlugin.States
                 {
                     // The frost callback is prepended so it runs before any existing callback,
                     // which is then combined after it.
-                    bulletAttack2.hitCallback = new BulletAttack.HitCallback(this.LaserHitDeligate) + bulletAttack2.hitCallback;
+                    bulletAttack2.hitCallback = new BulletAttack.HitCallback(this.LaserHitDelegate) + bulletAttack2.hitCallback;
                 }
                 bulletAttack2.Fire();
                 this.characterBody.RecalculateStats();

@@ -104,9 +104,9 @@ namespace EntityStates.MelTStates
             if (overdrive)
             {
                
-                bulletAttack.hitCallback = new BulletAttack.HitCallback(OverdriveLaserHitDeligate) + bulletAttack.hitCallback;
+                bulletAttack.hitCallback = new BulletAttack.HitCallback(OverdriveLaserHitDelegate) + bulletAttack.hitCallback;
             }else
-                bulletAttack.hitCallback = new BulletAttack.HitCallback(LaserHitDeligate) + bulletAttack.hitCallback;
+                bulletAttack.hitCallback = new BulletAttack.HitCallback(LaserHitDelegate) + bulletAttack.hitCallback;
             bulletAttack.Fire();
             base.characterBody.RecalculateStats();
 
@@ -181,7 +181,7 @@ namespace EntityStates.MelTStates
             return InterruptPriority.PrioritySkill;
         }
 
-        public bool LaserHitDeligate(ref BulletAttack.BulletHit hit)
+        public bool LaserHitDelegate(ref BulletAttack.BulletHit hit)
         {
             if (hit.entityObject.GetComponent<HealthComponent>() && hit.entityObject.GetComponent<HealthComponent>().body)
             {
@@ -210,7 +210,7 @@ namespace EntityStates.MelTStates
             return true;
         }
 
-        public bool OverdriveLaserHitDeligate(ref BulletAttack.BulletHit hit)
+        public bool OverdriveLaserHitDelegate(ref BulletAttack.BulletHit hit)
         {
             if (hit.entityObject.GetComponent<HealthComponent>() && hit.entityObject.GetComponent<HealthComponent>().body)
             {

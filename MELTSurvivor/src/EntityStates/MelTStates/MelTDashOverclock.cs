@@ -37,7 +37,7 @@ namespace EntityStates.MelTStates
         public static int heatToGain = 30;
         public int heatGained = 0;
         public float heatTimeStamp = 0f;
-        public bool interupted = false;
+        public bool interrupted = false;
         public bool readyToReset = false;
 
         private List<HealthComponent> victimsStruck = new List<HealthComponent>();
@@ -172,7 +172,7 @@ namespace EntityStates.MelTStates
             {
                 if (base.isAuthority)
                 {
-                    if (heatToGain > heatGained && !interupted && !base.characterBody.HasBuff(MELTPlugin.MELTSurvivor.overheatBuffIndex))
+                    if (heatToGain > heatGained && !interrupted && !base.characterBody.HasBuff(MELTPlugin.MELTSurvivor.overheatBuffIndex))
                     {
                         if (NetworkServer.active)
                         {
@@ -343,7 +343,7 @@ namespace EntityStates.MelTStates
                                 // impact state.
                                 if (base.characterBody.GetBuffCount(MELTPlugin.MELTSurvivor.heatBuffIndex) < MELTPlugin.MELTSurvivor.overdriveHeat.Value)
                                 {
-                                    this.interupted = true;
+                                    this.interrupted = true;
                                     this.outer.SetNextState(new EntityStates.Toolbot.ToolbotDashImpact
                                     {
                                         victimHealthComponent = victimHealth,

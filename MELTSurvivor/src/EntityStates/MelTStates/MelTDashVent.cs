@@ -128,7 +128,7 @@ namespace EntityStates.MelTStates
 				// Completes the full drain of heatToGain stacks. For example, a dash ending after
 				// 12 ticks removes the remaining 18. This is skipped when a heavy-target impact
 				// ended the dash.
-				if (heatToGain > heatGained && !interupted)
+				if (heatToGain > heatGained && !interrupted)
                 {
 					// The server removes stacks directly and stops at zero. A client asks the
 					// server with a negative heat message.
@@ -308,7 +308,7 @@ namespace EntityStates.MelTStates
 							// the remaining heat.
 							if (massOfVictim >= ToolbotDash.massThresholdForKnockback)
 							{
-								this.interupted = true;
+								this.interrupted = true;
 								this.outer.SetNextState(new ToolbotDashImpact
 								{
 									victimHealthComponent = victimHealth,
@@ -369,7 +369,7 @@ namespace EntityStates.MelTStates
 		[SerializeField]
 		public GameObject endEffectPrefab;
 
-		public bool interupted = false;
+		public bool interrupted = false;
 
 		private float duration;
 

@@ -321,7 +321,7 @@ namespace EntityStates.MelTStates
         /// body that has a HealthComponent. Returning true lets the bullet keep its normal hit
         /// handling.
         /// </summary>
-        public bool LaserHitDeligate(ref BulletAttack.BulletHit hit)
+        public bool LaserHitDelegate(ref BulletAttack.BulletHit hit)
         {
             if (hit.entityObject.GetComponent<RoR2.HealthComponent>() && hit.entityObject.GetComponent<RoR2.HealthComponent>().body)
             {
@@ -389,7 +389,7 @@ namespace EntityStates.MelTStates
                     // The chill callback is added only when heat is strictly above overdriveHeat.
                     // The welder's big mode starts at a count equal to overdriveHeat.
                     if (base.characterBody.GetBuffCount(MELTPlugin.MELTSurvivor.heatBuffIndex) > MELTPlugin.MELTSurvivor.overdriveHeat.Value)
-                        ba.hitCallback = new BulletAttack.HitCallback(LaserHitDeligate) + ba.hitCallback;
+                        ba.hitCallback = new BulletAttack.HitCallback(LaserHitDelegate) + ba.hitCallback;
                     ba.Fire();
                     base.characterBody.RecalculateStats();
                 }
@@ -416,7 +416,7 @@ namespace EntityStates.MelTStates
                         procCoefficient=0.6f
                     };
                     if (base.characterBody.GetBuffCount(MELTPlugin.MELTSurvivor.heatBuffIndex) > MELTPlugin.MELTSurvivor.overdriveHeat.Value)
-                        ba.hitCallback = new BulletAttack.HitCallback(LaserHitDeligate) + ba.hitCallback;
+                        ba.hitCallback = new BulletAttack.HitCallback(LaserHitDelegate) + ba.hitCallback;
                     ba.Fire();
                     base.characterBody.RecalculateStats();
                 }
@@ -518,7 +518,7 @@ namespace EntityStates.MelTStates
                         procCoefficient = 0.6f
                     };
                     if (base.characterBody.GetBuffCount(MELTPlugin.MELTSurvivor.heatBuffIndex) > MELTPlugin.MELTSurvivor.overdriveHeat.Value)
-                        ba.hitCallback = new BulletAttack.HitCallback(LaserHitDeligate) + ba.hitCallback;
+                        ba.hitCallback = new BulletAttack.HitCallback(LaserHitDelegate) + ba.hitCallback;
                     ba.Fire();
                     base.characterBody.RecalculateStats();
                 }
@@ -545,7 +545,7 @@ namespace EntityStates.MelTStates
                         procCoefficient = 0.6f
                     };
                     if (base.characterBody.GetBuffCount(MELTPlugin.MELTSurvivor.heatBuffIndex) > MELTPlugin.MELTSurvivor.overdriveHeat.Value)
-                        ba.hitCallback = new BulletAttack.HitCallback(LaserHitDeligate) + ba.hitCallback;
+                        ba.hitCallback = new BulletAttack.HitCallback(LaserHitDelegate) + ba.hitCallback;
                     ba.Fire();
                     base.characterBody.RecalculateStats();
                 }
