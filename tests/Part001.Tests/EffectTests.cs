@@ -21,7 +21,7 @@ public class EffectTests
         return receivers;
     }
 
-    // A13: the laser's BulletAttack spawns the Cryocut tracer; the line takes the shot's points, then fades and goes.
+    // The laser's BulletAttack spawns the Cryocut tracer; the line takes the shot's points, then fades and goes.
     [Fact]
     public void LaserTracerTakesPointsThenFades()
     {
@@ -52,7 +52,7 @@ public class EffectTests
         Assert.False(line);
     }
 
-    // A14: the crosshair on the HUD starts at 180 x speed x time degrees and turns 90 deg/s at speed 0.5.
+    // The crosshair on the HUD starts at 180 x speed x time degrees and turns 90 deg/s at speed 0.5.
     [Fact]
     public void CrosshairSpinsWithGlobalTime()
     {
@@ -67,7 +67,7 @@ public class EffectTests
         Assert.Equal(135f, ZAngle(crosshair.transform), 2);
     }
 
-    // A15: the animated model's events MELTLand / MELTRetool play their sounds on the model.
+    // The animated model's events MELTLand / MELTRetool play their sounds on the model.
     [Fact]
     public void AnimationEventsPlaySounds()
     {
@@ -82,7 +82,7 @@ public class EffectTests
         Assert.Equal(count, Util.playedSounds.Count);
     }
 
-    // A16: on spawn the model's materials go onto the hgstandard shader with _BumpMap as _NormalTex; footsteps get the dust.
+    // On spawn the model's materials go onto the hgstandard shader with _BumpMap as _NormalTex; footsteps get the dust.
     [Fact]
     public void SpawnedModelTakesShaderAndFootstepDust()
     {
@@ -103,7 +103,7 @@ public class EffectTests
         Assert.Same(Resources.Load<GameObject>("Prefabs/GenericFootstepDust"), model.GetComponent<FootstepHandler>().footstepDustPrefab);
     }
 
-    // A17: each skin loaded from the bundle takes its root object's model renderer infos.
+    // Each skin loaded from the bundle takes its root object's model renderer infos.
     [Fact]
     public void LoadedSkinsTakeRootRendererInfos()
     {

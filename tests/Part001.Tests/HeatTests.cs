@@ -6,7 +6,7 @@ using Xunit;
 
 public class HeatTests
 {
-    // A3: the plugin's RecalculateStats hook runs through the body's own RecalculateStats.
+    // The plugin's RecalculateStats hook runs through the body's own RecalculateStats.
     [Fact]
     public void HeatAddsSpeedAndOverheatCutsStats()
     {
@@ -27,7 +27,7 @@ public class HeatTests
         Assert.Equal(armor * 0.45f, body.armor, 4);
     }
 
-    // A4: MELTComponent on the live body: particles from 70, overheat at 100, drain every second tick, then overheat ends.
+    // MELTComponent on the live body: particles from 70, overheat at 100, drain every second tick, then overheat ends.
     [Fact]
     public void HeatOverheatsAtHundredAndDrainsToTheEnd()
     {

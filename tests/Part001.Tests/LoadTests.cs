@@ -11,7 +11,7 @@ public class LoadTests
 {
     static ContentManager.LoadedProvider Provider() => ContentManager.loadedProviders.Single(p => p.provider is MELTContentPackProvider);
 
-    // A1: the loader constructs the plugin and its Awake builds the pack, the crosshair and the tokens.
+    // The loader constructs the plugin and its Awake builds the pack, the crosshair and the tokens.
     [Fact]
     public void PluginLoadRegistersContentAndTokens()
     {
@@ -45,7 +45,7 @@ public class LoadTests
         Assert.StartsWith("<style=cIsHealth>[ +HEAT ]", LanguageAPI.GetString("KEYWORD_MELTHEATADD"));
     }
 
-    // A2: the game's content load runs the provider's three steps and its pack reaches the catalogs.
+    // The game's content load runs the provider's three steps and its pack reaches the catalogs.
     [Fact]
     public void ContentPackReachesTheGame()
     {

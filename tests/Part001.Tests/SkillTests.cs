@@ -7,7 +7,7 @@ using RoR2;
 using UnityEngine;
 using Xunit;
 
-// Jobs A5-A12: the player's MELTBody presses buttons through the host; targets are a heavy MELTBody (mass 250,
+// The player's MELTBody presses buttons through the host; targets are a heavy MELTBody (mass 250,
 // armor 11) or a light Commando (mass 100, armor 0) of the Monster team.
 public class SkillTests
 {
@@ -35,7 +35,7 @@ public class SkillTests
         return b;
     }
 
-    // A5: retool swaps the three paired slots (base and current), switches trail and equipment slot, and back.
+    // Retool swaps the three paired slots (base and current), switches trail and equipment slot, and back.
     [Fact]
     public void RetoolSwapsPairedSkillsAndBack()
     {
@@ -65,7 +65,7 @@ public class SkillTests
         Assert.IsType<Idle>(State(p, "Weapon"));
     }
 
-    // A6: held welder hits what stands in the Buzzsaw box with freezing hits of 3.5 x damage / 4.5 and heats up.
+    // Held welder hits what stands in the Buzzsaw box with freezing hits of 3.5 x damage / 4.5 and heats up.
     [Fact]
     public void WelderHitsFreezesAndHeats()
     {
@@ -96,7 +96,7 @@ public class SkillTests
         Assert.True(Lost(t) > 0f);
     }
 
-    // A7: the laser's two rays each deal 0.6 x damage with slow-on-hit and cool MEL-T down.
+    // The laser's two rays each deal 0.6 x damage with slow-on-hit and cool MEL-T down.
     [Fact]
     public void LaserHitsSlowsAndCools()
     {
@@ -133,7 +133,7 @@ public class SkillTests
         Assert.Equal(2, t.GetBuffCount(MELTContentPackProvider.buffDefFrost));
     }
 
-    // A8: the Burn canister flies to the aim point on release, blasts the target and adds 10 heat.
+    // The Burn canister flies to the aim point on release, blasts the target and adds 10 heat.
     [Fact]
     public void BurnCanisterBlastsAndHeats()
     {
@@ -147,7 +147,7 @@ public class SkillTests
         Assert.True(t.HasBuff(BuffCatalog.FindBuffIndex("Burning")));
     }
 
-    // A9: the Crush canister cools by 10; on impact its succ child pulls a target 23 away, without damage.
+    // The Crush canister cools by 10; on impact its succ child pulls a target 23 away, without damage.
     [Fact]
     public void CrushCanisterPullsWithoutDamage()
     {
@@ -181,7 +181,7 @@ public class SkillTests
         Assert.Equal(5, removals);   // never asked to remove a stack it does not have
     }
 
-    // A10: the overdrive dash runs 3 s with the armour buff, hits a light target 4 x damage x speed boost, ends at +30 heat.
+    // The overdrive dash runs 3 s with the armour buff, hits a light target 4 x damage x speed boost, ends at +30 heat.
     [Fact]
     public void OverdriveDashHitsAndHeats()
     {
@@ -228,7 +228,7 @@ public class SkillTests
         Assert.True(p.transform.position.z > 9f);
     }
 
-    // A11: the vent dash pulls enemies within 10, vents 30 heat, and resists Skill-priority interrupts.
+    // The vent dash pulls enemies within 10, vents 30 heat, and resists Skill-priority interrupts.
     [Fact]
     public void VentDashPullsAndVents()
     {
@@ -245,7 +245,7 @@ public class SkillTests
         Assert.Equal(10, Heat(p));
     }
 
-    // A12: jump during the vent dash: pull of -1000 x attack speed within 20, horizontal speed x1.8, upward force, blast of 2 x base damage.
+    // Jump during the vent dash: pull of -1000 x attack speed within 20, horizontal speed x1.8, upward force, blast of 2 x base damage.
     [Fact]
     public void VentJumpLaunchesPullsAndBlasts()
     {

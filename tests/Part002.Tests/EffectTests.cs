@@ -26,7 +26,7 @@ public class EffectTests
         Host.Execute("wait 0.2");
     }
 
-    // B24: the laser's tracers take the points MelTWelder gives them and fade; the impact's light narrows and goes.
+    // The laser's tracers take the points MelTWelder gives them and fade; the impact's light narrows and goes.
     [Fact]
     public void LaserTracerFadesAndImpactLightNarrows()
     {
@@ -62,7 +62,7 @@ public class EffectTests
         Assert.False(light);
     }
 
-    // B24: the crosshair turns 180 x config speed degrees a second from global time; the charge crosshair shows 180 x charge.
+    // The crosshair turns 180 x config speed degrees a second from global time; the charge crosshair shows 180 x charge.
     [Fact]
     public void CrosshairsTurnWithConfigSpeedAndCharge()
     {
@@ -85,7 +85,7 @@ public class EffectTests
         Assert.Equal(Mod(180f * frac), ZAngle(charge.transform), 2);
     }
 
-    // B24: the display model's animation events play their sounds.
+    // The display model's animation events play their sounds.
     [Fact]
     public void DisplayAnimationEventsPlaySounds()
     {

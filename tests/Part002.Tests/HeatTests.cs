@@ -9,7 +9,7 @@ public class HeatTests
 {
     static void Add(CharacterBody body, BuffIndex buff, int n) { for (int i = 0; i < n; i++) body.AddBuff(buff); }
 
-    // B3: the RecalculateStats hook: overheat over heat, heat over frost.
+    // The RecalculateStats hook: overheat over heat, heat over frost.
     [Fact]
     public void HeatFrostAndOverheatChangeStats()
     {
@@ -35,7 +35,7 @@ public class HeatTests
         Assert.Equal(armor * 0.45f, body.armor, 4);
     }
 
-    // B4: the CharacterBody.FixedUpdate hook: past 15 frost any body is frozen by a harmless hit; MEL-T stays out of danger.
+    // The CharacterBody.FixedUpdate hook: past 15 frost any body is frozen by a harmless hit; MEL-T stays out of danger.
     [Fact]
     public void MoreThanFifteenFrostFreezesAndMelTStaysOutOfDanger()
     {
@@ -65,7 +65,7 @@ public class HeatTests
         Assert.Equal(0.02f, other.outOfDangerStopwatch, 4);
     }
 
-    // B5: MelTComponent on the live body: shield model, particles from max-30, overheat at max heat, drain every second tick.
+    // MelTComponent on the live body: shield model, particles from max-30, overheat at max heat, drain every second tick.
     [Fact]
     public void HeatOverheatsAtMaxHeatAndDrainsToTheEnd()
     {

@@ -12,7 +12,7 @@ using Xunit;
 
 public class LoadTests
 {
-    // B1: the loader constructs MELTSurvivor, its Awake builds MEL-T and everything around it.
+    // The loader constructs MELTSurvivor, its Awake builds MEL-T and everything around it.
     [Fact]
     public void PluginLoadBuildsMelT()
     {
@@ -43,7 +43,7 @@ public class LoadTests
         Assert.Contains(master.GetComponents<MELTAISkillDriver>(), d => d.isRetool);
     }
 
-    // B2: the config is written with defaults on the first run; an edited value is used on the next run (a new process).
+    // The config is written with defaults on the first run; an edited value is used on the next run (a new process).
     [Fact]
     public void ConfigIsWrittenAndReadOnTheNextRun()
     {

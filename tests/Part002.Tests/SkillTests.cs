@@ -34,7 +34,7 @@ public class SkillTests
     static EntityState State(CharacterBody b, string machine) => EntityStateMachine.FindByCustomName(b.gameObject, machine).state;
     static DamageInfo Hit(CharacterBody b) => b.healthComponent.lastDamage;
 
-    // B6: special -> MelTSwitch -> SwitchSkills: the other set by overrides, stock and cooldown kept; a second use undoes it.
+    // Special -> MelTSwitch -> SwitchSkills: the other set by overrides, stock and cooldown kept; a second use undoes it.
     [Fact]
     public void RetoolSwapsSetsKeepingStockAndCooldown()
     {
@@ -58,7 +58,7 @@ public class SkillTests
         Assert.Equal(1, P.inventory.activeEquipmentSlot);
     }
 
-    // B7: either scepter mod's item puts MelTScepterSwitch in the special slot; its buff holds heat at 75 for 3 s, only without overheat.
+    // Either scepter mod's item puts MelTScepterSwitch in the special slot; its buff holds heat at 75 for 3 s, only without overheat.
     [Fact]
     public void ScepterRetoolHoldsHeatAtSeventyFiveOnlyWithoutOverheat()
     {
@@ -90,7 +90,7 @@ public class SkillTests
         Assert.Equal(35, Count(P, Heat));
     }
 
-    // B8: the welder's overlap hits freeze, each 3.5 x damage / 4.5, and heat rises while it is held.
+    // The welder's overlap hits freeze, each 3.5 x damage / 4.5, and heat rises while it is held.
     [Fact]
     public void WelderFreezesTargetsAndHeatsUp()
     {
@@ -105,7 +105,7 @@ public class SkillTests
         Assert.IsNotType<MelTWelder>(State(P, "Weapon"));
     }
 
-    // B9: the Cryocut laser slows for 0.6 x damage a ray, frosts only above overdrive, and its tracer is also sent to clients.
+    // The Cryocut laser slows for 0.6 x damage a ray, frosts only above overdrive, and its tracer is also sent to clients.
     [Fact]
     public void CryocutLaserFrostsAboveOverdriveAndSendsTracers()
     {
@@ -122,7 +122,7 @@ public class SkillTests
         Assert.Equal(new[] { 2, 2 }, tracers.GroupBy(c => (c.startPoint, c.endPoint)).Select(g => g.Count()));   // two rays, each also sent to clients
     }
 
-    // B10: the Burn canister's flame zone ignites and cripples for 5 s; +10 heat.
+    // The Burn canister's flame zone ignites and cripples for 5 s; +10 heat.
     [Fact]
     public void BurnCanisterLeavesAnIgnitingZoneForFiveSeconds()
     {
@@ -139,7 +139,7 @@ public class SkillTests
         Assert.False(zone);
     }
 
-    // B11: the Crush canister blasts within 15 of its impact; its succ bomb pulls (-2500) and frosts (5) within 25; -10 heat.
+    // The Crush canister blasts within 15 of its impact; its succ bomb pulls (-2500) and frosts (5) within 25; -10 heat.
     [Fact]
     public void CrushCanisterBlastsWithinFifteenAndPullsWithinTwentyFive()
     {
@@ -175,7 +175,7 @@ public class SkillTests
         Assert.Equal((9f, 16f), (Burn(70), Burn(71)));
     }
 
-    // B12: the Maximum overdrive dash: armour while dashing, 30 heat over its 3 s; in overdrive it shoves heavy targets.
+    // The Maximum overdrive dash: armour while dashing, 30 heat over its 3 s; in overdrive it shoves heavy targets.
     [Fact]
     public void OverdriveDashArmoursAndGainsThirtyHeat()
     {
@@ -197,7 +197,7 @@ public class SkillTests
         Assert.Equal(0f, t.characterMotor.velocity.z);
     }
 
-    // B13: the Vent dash pulls enemies within 10 each tick (-80 x attack speed below overdrive) and vents 30 heat.
+    // The Vent dash pulls enemies within 10 each tick (-80 x attack speed below overdrive) and vents 30 heat.
     [Fact]
     public void VentDashPullsEachTickAndVentsThirtyHeat()
     {
@@ -211,7 +211,7 @@ public class SkillTests
         Assert.Equal(10, Count(P, Heat));
     }
 
-    // B14: jumping out of the Vent dash: pull within 20 (-1000 x attack speed), x1.8 horizontal speed and a lift, a blast of radius 10.
+    // Jumping out of the Vent dash: pull within 20 (-1000 x attack speed), x1.8 horizontal speed and a lift, a blast of radius 10.
     [Fact]
     public void VentJumpPullsBlastsAndLifts()
     {
@@ -225,7 +225,7 @@ public class SkillTests
         Assert.IsType<MELTVentJump>(State(P, "Body"));
     }
 
-    // B15: FOCUSED CRYOCUT (BLAST retooled) charges with attack speed, shown by the charge crosshair; one beam scaled by the charge.
+    // FOCUSED CRYOCUT (BLAST retooled) charges with attack speed, shown by the charge crosshair; one beam scaled by the charge.
     [Fact]
     public void FocusedCryocutChargesAndFiresOneScaledBeam()
     {
@@ -270,7 +270,7 @@ public class SkillTests
         Assert.Equal(25f * 1.2f * P.damage, h.lastDamage.damage, 2);
     }
 
-    // B18: a client's laser, Vent dash and Vent jump send LaserTracer, Frost, Vent and Heat messages; the server applies them.
+    // A client's laser, Vent dash and Vent jump send LaserTracer, Frost, Vent and Heat messages; the server applies them.
     [Fact]
     public void ClientMessagesRoundTripToTheServer()
     {

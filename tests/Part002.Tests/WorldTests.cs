@@ -22,7 +22,7 @@ public class WorldTests
         field.SetValue(bank, state);
     }
 
-    // B16: first stage: hidden 1.5 s under the spawn buff, then shown with an explosion; main after 6 s. Later stages: players use the teleporter spawn.
+    // First stage: hidden 1.5 s under the spawn buff, then shown with an explosion; main after 6 s. Later stages: players use the teleporter spawn.
     [Fact]
     public void EntranceHidesThenRevealsAndLaterStagesTeleport()
     {
@@ -47,7 +47,7 @@ public class WorldTests
         Assert.IsType<MELTSpawnState>(Body(Game.Spawn("MEL-T", TeamIndex.Monster, 10f)));
     }
 
-    // B17: keys 1/2/3 start the emotes; any move, jump or skill input ends them, restoring aim layers and crosshair.
+    // Keys 1/2/3 start the emotes; any move, jump or skill input ends them, restoring aim layers and crosshair.
     [Fact]
     public void EmotesStartOnKeysAndEndOnAnyInput()
     {
@@ -78,7 +78,7 @@ public class WorldTests
         }
     }
 
-    // B19: each achievement on its event, with its exclusions.
+    // Each achievement on its event, with its exclusions.
     [Fact]
     public void AchievementsGrantOnTheirEventsOnly()
     {
@@ -144,7 +144,7 @@ public class WorldTests
         Assert.False(Recover(50f, 0f));
     }
 
-    // B20: the doppelganger's AI welds at low heat, picks drivers by heat range, and retools at 70 heat (back at 40).
+    // The doppelganger's AI welds at low heat, picks drivers by heat range, and retools at 70 heat (back at 40).
     [Fact]
     public void DoppelgangerPicksDriversByHeatAndRetools()
     {
@@ -186,7 +186,7 @@ public class WorldTests
         Assert.Equal(MELTSurvivor.primary1, b.skillLocator.primary.skillDef);
     }
 
-    // B21: the arena's interactible, bought with a Volatile Battery, warps players nearby (others die) after 2 s; the next stage
+    // The arena's interactible, bought with a Volatile Battery, warps players nearby (others die) after 2 s; the next stage
     // replaces the tablet and spawns the invader, whose death ends the invasion only without extra lives.
     [Fact]
     public void InvasionRunsFromArenaToShipGraveyard()
@@ -230,7 +230,7 @@ public class WorldTests
         Assert.False(MELTSurvivor.readyToInvade);
     }
 
-    // B22: MEL-T keeps its crosshair while sprinting (others get the sprint one); its shield adds no overlay unless configured.
+    // MEL-T keeps its crosshair while sprinting (others get the sprint one); its shield adds no overlay unless configured.
     [Fact]
     public void CrosshairKeptWhileSprintingAndShieldOverlayFollowsConfig()
     {
@@ -259,7 +259,7 @@ public class WorldTests
         Assert.Equal(new[] { "Shield" }, model.activeOverlays);
     }
 
-    // B23: five skins with their materials, meshes and unlockables, and an item display rule set on MEL-T's model.
+    // Five skins with their materials, meshes and unlockables, and an item display rule set on MEL-T's model.
     [Fact]
     public void SkinsAndItemDisplaysAreOnTheModel()
     {
