@@ -1206,11 +1206,7 @@ namespace MELTPlugin
             characterModel.invisibilityCount = 0;
             characterModel.temporaryOverlays = new List<TemporaryOverlay>();
 
-            // Both branches do the same lookup, so teamComponent is null if the prefab has no
-            // TeamComponent.
-            TeamComponent teamComponent = null;
-            if (characterPrefab.GetComponent<TeamComponent>() != null) teamComponent = characterPrefab.GetComponent<TeamComponent>();
-            else teamComponent = characterPrefab.GetComponent<TeamComponent>();
+            TeamComponent teamComponent = characterPrefab.GetComponent<TeamComponent>();
 
             teamComponent.hideAllyCardDisplay = false;
             teamComponent.teamIndex = TeamIndex.None;
